@@ -1,0 +1,11 @@
+using Imps.Common;
+using Imps.Common.Data;
+namespace Imps.Base.Sipc
+{
+    /// <summary>
+    /// Output modes for turning a SIP structure into text.
+    /// </summary>
+    public enum ToStringMode {
+        Default,NoBody, NoMessageBody
+    }
+}
