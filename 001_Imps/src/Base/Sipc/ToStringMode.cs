@@ -1,5 +1,4 @@
 using Imps.Common;
-using Imps.Common.Data;
 namespace Imps.Base.Sipc
 {
     /// <summary>

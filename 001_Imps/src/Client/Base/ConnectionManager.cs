@@ -3,11 +3,8 @@ using System.Net;
 using Imps.Client.Base.Comm;
 using Imps.Client.CommLayer;
 using Imps.Client.CommLayer.SocksSipConnection;
-using Imps.Client.CommLayer.Tunnel;
 using Imps.Client.Core;
-using Imps.Client.Data.Local;
 using Imps.Common;
-using Imps.Common.Misc;
 
 namespace Imps.Client.Base
 {

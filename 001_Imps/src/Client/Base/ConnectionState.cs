@@ -1,7 +1,6 @@
 using Imps.Client.Base.Comm;
 using Imps.Client.CommLayer;
 using Imps.Client.CommLayer.SocksSipConnection;
-using Imps.Client.CommLayer.UdpSipConnection;
 using Imps.Common;
 
 

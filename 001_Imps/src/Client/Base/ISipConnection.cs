@@ -2,7 +2,6 @@ using System;
 using Imps.Client.Base.Comm;
 using Imps.Client.CommLayer;
 using Imps.Client.CommLayer.SocksSipConnection;
-using Imps.Client.CommLayer.UdpSipConnection;
 using Imps.Common;
 
 

@@ -1,8 +1,5 @@
 using System;
 using Imps.Client.Resource.StringTable;
-using Imps.Client.CommLayer.Http.TcpHttp;
-using Imps.Client.CommLayer.Socket;
-using Imps.Client.CommLayer.Tools;
 using Imps.Client.Base;
 
 using Imps.Client.Utils;

@@ -4,9 +4,7 @@ using System.Runtime.CompilerServices;
 
 
 using Imps.Common;
-using Imps.Client.Parsers;
 using Imps.Client.Base;
-using Imps.Client.Services;
 using Imps.Client.Utils;
 
 namespace Imps.Client.Core

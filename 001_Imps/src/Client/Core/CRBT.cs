@@ -9,11 +9,6 @@ namespace Imps.Client.Core
 
     using Microsoft.Win32;
 
-    using Imps.Client.Dal.TypeDef;
-    using Imps.Client.Exception;
-    using Imps.Client.Util;
-    using Imps.Client.Data;
-    using Imps.Client.Config;
     
 	/// <summary>
 	/// Ringback-tone entry with name, singer, preview URL and provider. All fields start as empty

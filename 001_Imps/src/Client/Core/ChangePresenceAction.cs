@@ -2,9 +2,7 @@ using System;
 using System.Threading;
 using Imps.Common;
 using Imps.Client.Base;
-using Imps.Client.Core.Resources;
 using Imps.Utils;
-using Imps.Msnp.Sip.PayLoad;
 
 namespace Imps.Client.Core
 {

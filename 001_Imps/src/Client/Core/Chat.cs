@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Imps.Client.EventArg;
 using Imps.Utils;
-using Imps.Errors;
-using Imps.Manager;
 using System.Drawing;
-using Imps.SystemDataBase;
-using Imps.Resources;
 using Imps.Client;
 using Imps.Client.Resource;
 using Imps.Client.Core;
-using Imps.Client.Events;
-using Imps.Client.BusinessLogic;
 
 namespace Imps.Client.Core {
     public class rich_string

@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using Imps.Protocol.Coder.Encode;
 using Imps.Utils;
 namespace Imps.Client.Core
 {

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Imps.Base.Net;
 using Imps.Base.Sipc;
 using Imps.Client.Base;
-using Imps.Client.Log;
 using Imps.Client.Resource;
 using Imps.Common;
 using Imps.Utils;
-using Imps.Client.Configuration;
-using Imps.Utils.Network;
 using Imps.Client;
 
 namespace Imps.Client.Core

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Xml;
 using System.IO;
 
-using Imps.Services.Base.Infrastructure;
 using Imps.Base.Sipc;
 using Imps.Utils;
 using Imps.Common;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Imps.Client.Base;
 using Imps.Client.Core.Login;
-using Imps.Client.Data;
 using Imps.Common;
 
 namespace Imps.Client.Core

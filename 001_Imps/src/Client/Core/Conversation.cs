@@ -5,7 +5,6 @@ using System.Xml;
 using Imps.Base.Sipc;
 using Imps.Client;
 using Imps.Client.Base;
-using Imps.Client.Protocol.Lornelix;
 using Imps.Common;
 using Imps.Utils;
 

@@ -8,20 +8,11 @@ using System.IO;
 using System.Diagnostics.CodeAnalysis;
 using Imps.Client.Utils;
 using Imps.Client.Resource;
-using Imps.Config;
 using Imps.Common;
-using Imps.DataModel;
 using Imps.Utils;
-using Imps.Access;
-using Imps.Access.Xcap;
-using Imps.Access.Xml;
 using Imps.Client.Base.Comm;
 using Imps.Client.Base;
 using Imps.Base.Sipc;
-using Imps.Base.Sockets;
-using Imps.Client.Configuration;
-using Imps.Client.Utils.Compress;
-using Imps.Utils.WebRequestBase;
 
 namespace Imps.Client.Core {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml;
-using Imps.Utils.XmlHelper;
 using System.Threading;
 using Imps.Client.Base;
 using Imps.Base.Sipc;

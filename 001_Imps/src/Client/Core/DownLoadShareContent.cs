@@ -7,11 +7,8 @@ using System.IO;
 using Imps.Client.Core.P2P.FileTransportor;
 using System.Net;
 using Imps.Client.Utils;
-using Imps.Utils.Security;
-using Imps.Client.Services.Model;
 using Imps.Client.Core.P2P;
 using Imps.Base.Sipc;
-using Imps.Client.Sipc.Handler;
 
 namespace Imps.Client.Core
 {

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Imps.Common.Configuration;
 using System.Reflection;
 using System.IO;
 using Imps.Client.Resource;
 using System.Xml;
-using Imps.Common.Diagnostics;
 
 namespace Imps.Client.Core
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Imps.Common;
 using Imps.Client.Base;
-using Imps.Client.Core.Resources;
 using Imps.Utils;
 using System.Xml;
 using System.Xml.XPath;

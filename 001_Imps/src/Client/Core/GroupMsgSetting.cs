@@ -1,6 +1,4 @@
-using Imps.SystemDataBase;
 using Imps.Client.Core;
-using Imps.Utils.ProPackage.IniModel;
 
 namespace Imps.Client.Core {
     /// <summary>

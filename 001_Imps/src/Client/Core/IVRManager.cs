@@ -5,7 +5,6 @@ using Imps.Base.Sipc;
 using System.IO;
 using Imps.Client.Utils;
 using Imps.Utils;
-using Imps.Xml.Sip;
 using Imps.Common.Permission;
 
 namespace Imps.Client.Core

@@ -13,9 +13,7 @@ using Imps.Common;
 using Imps.Base.Sipc;
 using System.Windows.Forms;
 using System.ComponentModel;
-using Imps.Client.Report;
 using Imps.Client.Resource;
-using Imps.Report.Event;
 
 namespace Imps.Client.Core{
     public class PersonalGroupManager : UserItemBase

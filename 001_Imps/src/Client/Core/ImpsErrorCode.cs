@@ -1,6 +1,5 @@
 using Imps.Client.Base;
 using Imps.Client.Utils;
-using Imps.Client.Events;
 
 namespace Imps.Client.Core
 {

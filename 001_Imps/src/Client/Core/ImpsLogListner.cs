@@ -2,10 +2,8 @@ using System;
 using System.Globalization;
 
 using System.Text;
-using Imps.Client.Configuration;
 using Imps.Client.Resource;
 using Imps.Client.Utils;
-using Imps.Client.Utils.Information.Hardware;
 
 namespace Imps.Client.Core
 {

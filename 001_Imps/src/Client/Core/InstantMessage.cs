@@ -1,5 +1,4 @@
 using System;
-using Imps.Protocol.Coder.Encode;
 using Imps.Utils;
 namespace Imps.Client.Core
 {

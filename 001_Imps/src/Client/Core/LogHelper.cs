@@ -2,7 +2,6 @@ using System;
 using System.Text;
 
 using Imps.Client.Base;
-using Imps.Client.Engine;
 using Imps.Client.Core;
 using Imps.Client.Resource;
 using Imps.Client.Utils;

@@ -6,12 +6,9 @@ using System.Xml;
 using Imps.Base.Sipc;
 using Imps.Client.Base;
 using Imps.Client.Core.Login;
-using Imps.Client.Tools;
 using Imps.Client.Utils;
 using Imps.Common;
-using Imps.DNSLib;
 using Imps.Utils;
-using UserAccounts;
 using System.Configuration;
 
 namespace Imps.Client.Core

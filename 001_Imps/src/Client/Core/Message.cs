@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Diagnostics.CodeAnalysis;
 using Imps.Utils;
 using Imps.Client.Resource;
-using Imps.Config;
 using Imps.Client.Utils;
 using Imps.Common;
 

@@ -1,19 +1,7 @@
 namespace Imps.Client.Core
 {
     using System;
-    using Config;
-    using Util;
-    using Net.Sip;
-    using Net.TextEncoding.Sis;
-    using Exception;
-    using Net.Sip.Message;
-    using Dal.TypeDef;
-    using TextEncoding;
-    using TextEncoding.ContentEncoding;
     using Resource;
-    using IMEI;
-    using Net.TextEncoding.Sms;
-    using Net.TextEncoding.TextConvert;
 
     /// <summary>
     /// Decides whether an incoming message starts a new display line or continues the previous

@@ -5,14 +5,9 @@ using Imps.Client.Base;
 using Imps.Utils;
 using Imps.Common;
 using Imps.Base.Sipc;
-using Imps.ResourceAccessor;
-using Imps.ResourceAccessor.BuddySearchRes;
 using Imps.Client.Resource;
 using System.Windows.Forms;
-using Imps.Client.Exceptions;
-using Imps.Utils.TaskMonitor;
 using System.IO.IsolatedStorage;
-using Imps.Utils.TaskMonitor.StorageTasks;
 
 namespace Imps.Client.Core
 {

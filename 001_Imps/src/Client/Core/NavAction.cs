@@ -8,7 +8,6 @@ using System.Xml.XPath;
 using System.Net.Sockets;
 using System.Threading;
 
-using Imps.Client.Configuration;
 using Imps.Client.Utils;
 using Imps.Client.Resource;
 using Imps.Client.Base;

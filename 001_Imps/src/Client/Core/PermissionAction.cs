@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Imps.Client.Base;
 using Imps.Client.Core;
-using Imps.Client.Data;
 using Imps.Client.Core.Login;
 using Imps.Utils;
 

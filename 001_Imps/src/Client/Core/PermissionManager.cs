@@ -6,7 +6,6 @@ using Imps.Base.Sipc;
 using Imps.Client.Base;
 using Imps.Client.Core.Login;
 using Imps.Client.Resource;
-using Imps.Client.Service;
 using Imps.Client.Utils;
 using Imps.Common;
 using Imps.Common.Permission;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using Imps.Common.Local;
 using Imps.Common.Permission;
 
 namespace Imps.Client.Core

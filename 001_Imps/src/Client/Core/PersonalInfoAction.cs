@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Xml;
 using Imps.Client.Base;
-using Imps.Client.Config;
 using Imps.Client.Core.Login;
 using Imps.Utils;
 

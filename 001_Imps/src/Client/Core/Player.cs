@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Imps.Protocol.Coder.Encode;
 namespace Imps.Client.Core
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using Imps.Client.Base;
 using Imps.Client.Core;
-using Imps.Client.Data;
 using Imps.Client.Core.Login;
 using Imps.Utils;
 

@@ -8,7 +8,6 @@ using Imps.Common;
 using Imps.Client.Utils;
 using Imps.Client.Resource;
 using Imps.Client.Base;
-using Imps.Client.Engine;
 
 namespace Imps.Client.Core
 {

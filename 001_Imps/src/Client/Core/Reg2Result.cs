@@ -1,8 +1,6 @@
 using System.Xml;
 using Imps.Client.Base;
-using Imps.Client.Config;
 using Imps.Client.Core.Login;
-using Imps.Client.Data;
 using Imps.Utils;
 
 namespace Imps.Client.Core

@@ -2,14 +2,9 @@ using System;
 using System.Collections.Generic;
 using Imps.Client.Base;
 using Imps.Common;
-using Imps.Client.History;
 using Imps.Client.Core.History;
 using Imps.Client.Utils;
-using Imps.Client.Share;
-using Imps.Client.Core.Membership;
 using Imps.Client.Core.Login;
-using Imps.Client.Core.Mobile;
-using Imps.Client.Core.Permission;
 using Imps.Client.Core.Presence;
 using Imps.Client.Core.Contact;
 

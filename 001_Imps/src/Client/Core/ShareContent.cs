@@ -14,7 +14,6 @@ using System.Collections;
 using Imps.Client.Resource;
 using Imps.Client.Core.P2P.ICE;
 using Imps.Client.Core.P2P.FileTransportor;
-using Imps.Client.Interface;
 using Imps.Client.Base;
 using System.Windows.Forms;
 

@@ -6,7 +6,6 @@ using Imps.Utils;
 using Imps.Client.Utils;
 using Imps.Common;
 using Imps.Client.Utils.Cryptography;
-using Imps.Client.Core.SocketEvents;
 
 namespace Imps.Client.Core
 {

@@ -1,7 +1,6 @@
 namespace Imps.Client.Core
 {
     using System.Xml;
-using Imps.Common.Local;
 
     /// <summary>
     /// Per Windows account settings kept only on this machine; AutoStart lives in a field, not in

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Windows.Forms;
-using Imps.Client.Utils.Win32;
 using System.Reflection;
 using Imps.Utils;
 using System.Drawing;

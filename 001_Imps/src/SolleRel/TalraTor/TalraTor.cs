@@ -7,17 +7,13 @@ using System.Xml;
 using System.IO.Compression;
 using System.IO.IsolatedStorage;
 
-using SolleRel.TalraTor.Login;
 using SolleRel.TalraTor.Contact;
-using SolleRel.TalraTor.Messages;
-using SolleRel.TalraTor.Message;
 using SolleRel.TalraTor.Event;
 using SolleRel.TalraTor.Account;
 
 using Imps.Client;
 using Imps.Client.Core;
 using Imps.Client.Pc;
-using Imps.Client.Plugins;
 using Imps.Client.Base;
 using Imps.Client.CommLayer;
 using Imps.Client.Utils;

@@ -1,9 +1,4 @@
 using System;
-using Imps.Client.Utils.Http;
-using Imps.Client.Configuration;
-using Imps.Config;
-using Imps.Base.Sockets;
-using Imps.Utils.WebRequestBase;
 using Imps.Client.Resource;
 using Imps.Common;
 using Imps.Utils;

@@ -5,7 +5,6 @@ using Imps.Client.Base;
 using Imps.Client.Base.Comm;
 using System.Threading;
 using Imps.Client.Resource.StringTable;
-using Imps.Client.CommLayer.Tools;
 using Imps.Base;
 using Imps.Base.Sipc;
 using Imps.Client.Utils;

@@ -13,8 +13,6 @@ namespace Imps.Client.CommLayer.HTSipConnection
     using Imps.Client.CommLayer.Common;
     using Imps.Client.CommLayer.NetworkDetect;
     using Imps.Client.CommLayer.TcpSipConnection;
-    using Imps.Client.Data;
-    using Imps.Client.Data.MetaData;
     using Imps.Client.Resource.StringTable;
     using Imps.Client.Utils;
     using Imps.Client.Core;

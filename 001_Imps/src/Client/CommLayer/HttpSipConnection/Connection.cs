@@ -10,7 +10,6 @@ using Imps.Base.Sipc;
 using Imps.Client.Base;
 using Imps.Client.Resource;
 using Imps.Client.Utils;
-using Imps.Client.Utils.Base;
 using Imps.Utils;
 using Imps.Client.Base.Comm;
 using Imps.Client.CommLayer.Common;

@@ -7,8 +7,6 @@ namespace Imps.Client.CommLayer.TcpSipConnection
     using Imps.Client.CommLayer.Common;
     using Imps.Client.CommLayer.NetworkDetect;
     using Imps.Client.Base;
-    using Imps.Client.Data;
-    using Imps.Client.Data.MetaData;
     using Imps.Client.Resource.StringTable;
     using Imps.Client.Utils;
 

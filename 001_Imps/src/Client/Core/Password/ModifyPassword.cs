@@ -8,7 +8,6 @@ using System.Xml;
 using System.Runtime.CompilerServices;
 
 using Imps.Utils;
-using Imps.Client.Parsers;
 using Imps.Client.Base;
 using Imps.Client.Utils;
 

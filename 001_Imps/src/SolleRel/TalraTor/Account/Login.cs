@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using SolleRel.TalraTor.Contact;
-using SolleRel.TalraTor.Login;
 using Imps.Client;
 using Imps.Client.Core;
 using Imps.Client.Pc;

@@ -3,14 +3,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Imps.Client;
 using Imps.Client.Core;
-using Imps.Client.Core.Tracing;
 using Imps.Client.Core.UserAccounts;
-using Imps.Client.ImpsWinNativeAPI;
 using Imps.Client.Pc;
-using Imps.Client.Pc.Config;
-using Imps.Client.PersistentStorage;
-using Imps.Client.Pc.BasicWidgets;
-using Imps.Client.Properties;
 using Imps.Client.Utils;
 using Imps.Common;
 

@@ -4,7 +4,6 @@ using Imps.Client.Pc;
 using Imps.Client.Core;
 using Imps.Client.Utils;
 using Imps.Common;
-using Imps.Client.Properties;
 
 namespace SolleRel.TalraTor.Contact
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using System.Windows.Forms;
 using Imps.Client.Pc;
-using Imps.Client.Properties;
 
 namespace SolleRel.TalraTor.Group
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Collections.Generic;
-using NCindy.Util;
 using System.Text;
 
 namespace Imps.Client.Core.P2P.ICE

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Collections.Generic;
 using System.IO;
-using NCindy.Util;
 using System.Diagnostics;
 using System.Security.Cryptography;
 

@@ -3,12 +3,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using NCindy.Session.AIO;
-using NCindy;
 using System.Security.Cryptography;
 using NCindy.Util.Logging;
 using System.Reflection;
-using NCindy.Util;
-using Imps.Client.Core.P2P.ICE.Message;
 using System.Diagnostics;
 
 namespace Imps.Client.Core.P2P.ICE
