@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using LornelixPlus;
 using Xunit;
 
@@ -44,6 +45,57 @@ namespace Tests
 		public void PingRefusesAHostWithShellMetacharacters()
 		{
 			Assert.False(MonitorRemotePC.PingResult("127.0.0.1 & echo (0% loss)"));
+		}
+
+		[Fact]
+		public void PingOfThisMachineIsAnswered()
+		{
+			// The cmd.exe stand-in (stubs/cmd, copied beside the tests) goes first on the PATH.
+			string path = Environment.GetEnvironmentVariable("PATH");
+			Environment.SetEnvironmentVariable("PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cmd") + Path.PathSeparator + path);
+			try {
+				Assert.True(MonitorRemotePC.PingResult("127.0.0.1"));
+			} finally {
+				Environment.SetEnvironmentVariable("PATH", path);
+			}
+		}
+
+		[Fact]
+		public void LockAndExitCallsReachWindowsWithTheirFlags()
+		{
+			// The Windows stand-in (stubs/WinApi, through LornelixPlus.dll.config) records each call here.
+			string log = Path.GetTempFileName();
+			Environment.SetEnvironmentVariable("WINAPI_STUB_LOG", log);
+			try {
+				ControlPC.LockWorkStation();
+				ControlPC.LogOff();
+				ControlPC.Reboot();
+				ControlPC.PowerOff();
+				string[] calls = File.ReadAllLines(log);
+				Assert.Equal("LockWorkStation", calls[0]);
+				Assert.Equal(new[] {
+					"ExitWindowsEx EWX_LOGOFF|EWX_FORCE flags=0x04 reason=0",
+					"ExitWindowsEx EWX_REBOOT|EWX_FORCE flags=0x06 reason=0",
+					"ExitWindowsEx EWX_POWEROFF|EWX_FORCE flags=0x0c reason=0",
+				}, Array.FindAll(calls, c => c.StartsWith("ExitWindowsEx")));
+			} finally {
+				Environment.SetEnvironmentVariable("WINAPI_STUB_LOG", null);
+				File.Delete(log);
+			}
+		}
+	}
+
+	[Collection("Shared statics")]
+	public class LornelixPlusWebTests
+	{
+		[Fact]
+		public void IPLookupReadsTheCallersAddressFromThePage()
+		{
+			// The web stand-in answers the page's URL through the proxy setting with the caller's address.
+			using (new WebStand()) {
+				Assert.Equal("127.0.0.1", MonitorIP.GetIPAddr());
+				Assert.Equal("127.0.0.1", ControlPC.GetIPAddr());
+			}
 		}
 	}
 }

@@ -202,6 +202,8 @@ namespace Upgrade
             from.close();
 
             //导入
+            // db2 does not exist yet on this path: it starts as a copy of the default 2.x database.
+            File.Copy(db2_default, db2);
             SqliteDb to = SqliteDb.getInstence(db2);
 
             for (i = 0; i < conf_list.Count; i++)
