@@ -38,6 +38,7 @@ namespace Imps.Client
         None=0x00,
         TCP=0x0100,
         UDP=0x200,
+        P2PSupportIPV6=0x0400,
         P2P=0xff00,
         RelayAndBlock=0x01,
         All=0xffff

@@ -1,5 +1,5 @@
 using System;
-using Imps.Client.Resource.StringTable;
+using static Imps.Client.Resource.StringTable;
 using Imps.Client.Base;
 
 using Imps.Client.Utils;

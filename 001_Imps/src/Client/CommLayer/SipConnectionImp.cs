@@ -166,7 +166,7 @@ namespace Imps.Client.CommLayer
             foreach (ConnectionInfo connectionInfo in GetConnectionTypes())
             {
 
-                if (tryType == TryNextType.TryOnlyHttp && connectionInfo.Type != typeof(HttpSipConnection))
+                if (tryType == TryNextType.TryOnlyHttp && connectionInfo.Type != typeof(HttpSipConnection.HttpSipConnection))
                 {
                     continue;
                 }
@@ -272,7 +272,7 @@ namespace Imps.Client.CommLayer
         /// </summary>
         private TryNextType GetTryNextType(ConnectionInfo info, Exception error)
         {
-            if (info.Type == typeof(TcpSipConnection) && error is SocketException)
+            if (info.Type == typeof(TcpSipConnection.TcpSipConnection) && error is SocketException)
             {
                 ClientLogger.WriteConnectionFailed("TCP连接失败", error.ToString());
 

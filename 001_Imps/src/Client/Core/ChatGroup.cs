@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Imps.Common;
 
 namespace Imps.Client.Core
 {

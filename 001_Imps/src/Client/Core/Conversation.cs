@@ -7,6 +7,7 @@ using Imps.Client;
 using Imps.Client.Base;
 using Imps.Common;
 using Imps.Utils;
+using Imps.Client.Resource;
 
 namespace Imps.Client.Core
 {

@@ -34,7 +34,7 @@ namespace Imps.Client.Core {
             // Built once and cached for the process lifetime, so later changes to the fixed client
             // setting are not seen.
             if (_scOptionString == null) {
-                ShareContentType type = FixedClientSetting.ShareContentType;
+                ShareContentType type = FixedClientSetting.Instance.ShareContentType;
                 if (type == ShareContentType.All) {
                     _scOptionString = "block;relay;p2p;p2pV2;relayV2";
                 } else {

@@ -381,7 +381,7 @@ namespace Imps.Client.Core
 
         #endregion
     }
-    public class ConversationSetting : PropertyDictionary, IUserConfig
+    public class ConversationSetting : PropertyDictionary, IUserConfig, IMConversationSetting
     {
         private int _lastX = 0;
         private int _lastY = 0;

@@ -1,4 +1,3 @@
-using Imps.Client.Core.Presence;
 using Imps.Common;
 using Imps.Utils;
 

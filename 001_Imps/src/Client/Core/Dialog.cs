@@ -1856,7 +1856,7 @@ namespace Imps.Client.Core
                     {
                         dsc.P2pFailedToRelay = true;
                         dsc.AsyncSendAcceptInfo();
-                        Core.ClientLogger.WriteGeneral("发送方P2P失败  尝试用Relay方式重新下载文件！" + dsc.FileName);
+                        ClientLogger.WriteGeneral("发送方P2P失败  尝试用Relay方式重新下载文件！" + dsc.FileName);
                     }
                 }
             }

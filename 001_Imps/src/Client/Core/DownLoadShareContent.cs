@@ -61,7 +61,7 @@ namespace Imps.Client.Core
 
             // Bit 256 of the configured share type chooses an existing TCP socket over the
             // punching result, but only when a TcpP2PSocket is present.
-            bool bIsP2PByhttps = ((int)(ImpsClient.Configuration.FixedClientSetting.ShareContentType) & 256) == 256;
+            bool bIsP2PByhttps = ((int)(Configuration.FixedClientSetting.ShareContentType) & 256) == 256;
 
             if (TcpP2PSocket != null)
                 if (bIsP2PByhttps) PunchingResult = new TcpConnectingResult(P2pFinder.LocalPeer, P2pFinder.RemotePeer, TcpP2PSocket);

@@ -19,7 +19,7 @@ namespace Imps.Client.Core
         event EventHandler<TranFailedEventArgs> TransportFailed;
         event EventHandler TransportCompleted;
 
-        FileTransportor.TransportingFile TargetFile { get; set; }
+        P2P.FileTransportor.TransportingFile TargetFile { get; set; }
         /// <summary>
         /// Current step in the TransportState sequence.
         /// </summary>

@@ -14,6 +14,11 @@ namespace Imps.Client.Core
         [Description("Imps.Client.Resource.StringTable.IVR.Inviting")]
         Inviting = 0,
         /// <summary>
+        /// 等待应答：与正在邀请相同，新参与者的状态只在此时可以改变
+        /// </summary>
+        [Description("Imps.Client.Resource.StringTable.IVR.Inviting")]
+        Wait = Inviting,
+        /// <summary>
         /// 取消邀请
         /// </summary>
         [Description("Imps.Client.Resource.StringTable.IVR.CancelInvite")]

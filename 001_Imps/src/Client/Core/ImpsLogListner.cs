@@ -41,9 +41,9 @@ namespace Imps.Client.Core
         private void BuildLogHeader(User user)
         {
             string tmpString = string.Format("【飞信版本】：{0}(Build {1}) - {2}", 
-                FixedClientSetting.Version,
-                FixedClientSetting.BuildDate,
-                FixedClientSetting.Branch);
+                FixedClientSetting.Instance.Version,
+                FixedClientSetting.Instance.BuildDate,
+                FixedClientSetting.Instance.Branch);
             string tmpOS = Environment.OSVersion.ToString();
             string tmpCulture = CultureInfo.CurrentCulture.Name;
 

@@ -7,6 +7,7 @@ using Imps.Base.Sipc;
 using Imps.Client.Base;
 using Imps.Client.Core.Login;
 using Imps.Client.Utils;
+using static Imps.Client.Core.UserAccounts;
 using Imps.Common;
 using Imps.Utils;
 using System.Configuration;

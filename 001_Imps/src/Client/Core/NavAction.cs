@@ -100,7 +100,7 @@ namespace Imps.Client.Core
                             ClearUri();
                         }
                         else if (!User.Configuration.SystemSetting.ClientVersion.Equals(
-                            FixedClientSetting.Version))
+                            FixedClientSetting.Instance.Version))
                         {
                             // A configuration saved by another client version is discarded and a
                             // fresh fetch is forced.
@@ -282,7 +282,7 @@ namespace Imps.Client.Core
 
                     xmlWriter.WriteStartElement("client");
                     xmlWriter.WriteAttributeString("type", "PC");
-                    xmlWriter.WriteAttributeString("version", FixedClientSetting.Version);
+                    xmlWriter.WriteAttributeString("version", FixedClientSetting.Instance.Version);
                     xmlWriter.WriteAttributeString("platform", EnvHelper.GetOsString());
                     xmlWriter.WriteEndElement();
 

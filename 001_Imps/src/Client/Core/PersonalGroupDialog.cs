@@ -99,7 +99,7 @@ namespace Imps.Client.Core
 
             // The member list load is started without waiting, so the status is normally Loading
             // when the next check runs.
-            if (_group.MemberLoadStatus == PersonalGroupLoadStatus.NoLoad)
+            if (_group.MemberLoadStatus == PersonalGroupLoadStatus.None)
             {
                 //没有加载成员的都是异步操作
                 Owner.PersonalGroupManager.GetGroupMemberList(_group, new AsyncBizOperation());

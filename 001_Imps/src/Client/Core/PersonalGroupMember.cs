@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using Imps.Common;
 
 namespace Imps.Client.Core
 {

@@ -16,6 +16,10 @@ namespace Imps.Client.Core
         /// <summary>
         /// 拒绝接收消息
         /// </summary>
-        Reject = 3
+        Reject = 3,
+        /// <summary>
+        /// 忽略信息
+        /// </summary>
+        MSG_IGNORE = 4
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Imps.Common;
+using Imps.Client.Base.Comm;
 
 namespace Imps.Client.Core
 {

@@ -9,6 +9,7 @@ using Imps.Common;
 using Imps.Utils;
 using Imps.Client.Utils;
 using Imps.Client.Base;
+using Imps.Client.Base.Comm;
 
 namespace Imps.Client.Core
 {

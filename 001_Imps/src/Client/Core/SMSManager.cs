@@ -5,8 +5,6 @@ using Imps.Common;
 using Imps.Client.Core.History;
 using Imps.Client.Utils;
 using Imps.Client.Core.Login;
-using Imps.Client.Core.Presence;
-using Imps.Client.Core.Contact;
 
 namespace Imps.Client.Core
 {

@@ -24,6 +24,14 @@ namespace Imps.Client.Core
     /// </summary>
     public class ScheduleSmsManager
     {
+        /// <summary>
+        /// Error type this manager reports for a schedule-SMS request the server refuses.
+        /// </summary>
+        private static class ErrorType
+        {
+            public const int FuncLimited = ImpsErrorCode.General_LimitExceeded;
+        }
+
         #region Variables
         User _user;
         ScheduleSmsList _scheduleSmsList;

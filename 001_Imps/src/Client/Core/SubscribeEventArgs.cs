@@ -1,4 +1,5 @@
 using System;
+using Imps.Client.Base.Comm;
 
 namespace Imps.Client.Core
 {

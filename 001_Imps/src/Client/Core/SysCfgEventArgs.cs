@@ -1,3 +1,5 @@
+using Imps.Client.Base.Comm;
+
 namespace Imps.Client.Core
 {
     /// <summary>

@@ -12,7 +12,6 @@ using System.Xml;
 using Imps.Base.Sipc;
 using Imps.Client.Base;
 using Imps.Client.Core;
-using Imps.Client.Core.Configuration;
 using Imps.Client.Core.CustomEmotion;
 using Imps.Client.Core.History;
 using Imps.Client.Core.P2P;
@@ -71,7 +70,7 @@ namespace Imps.Client.Core
         internal UserLastPresence _lastPresence;
         private UserPresence _presence;
         private UserInfo _info;
-        private Configuration.Configuration _config;
+        private Configuration _config;
         private BlackList _blackList;
         private ContactList _contactList;
         private PersonalGroupCollection _pGroups;
@@ -97,7 +96,7 @@ namespace Imps.Client.Core
             _status = UserAccountStatus.None;
 
             _loginStep = string.Empty;
-            _config = new Configuration.Configuration(this);
+            _config = new Configuration(this);
             _info = new UserInfo(this);
             _presence = new UserPresence(this);
             _blackList = new BlackList(this);
@@ -361,7 +360,7 @@ namespace Imps.Client.Core
         {
             get
             {
-                return FixedClientSetting.NavigatorServerUri;
+                return FixedClientSetting.Instance.NavigatorServerUri;
             }
         }
 
@@ -564,7 +563,7 @@ namespace Imps.Client.Core
         /// <summary>
         /// 获取与用户相关的配置信息。
         /// </summary>
-        public Configuration.Configuration Configuration
+        public Configuration Configuration
         {
             get
             {
@@ -2204,7 +2203,7 @@ namespace Imps.Client.Core
 
 						w.WriteStartElement("client");
 						w.WriteAttributeString("type", "PC");
-						w.WriteAttributeString("version", FixedClientSetting.Version);
+						w.WriteAttributeString("version", FixedClientSetting.Instance.Version);
 						w.WriteAttributeString("platform", EnvHelper.GetOsString());
 						w.WriteEndElement();
 

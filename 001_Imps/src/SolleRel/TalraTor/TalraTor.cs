@@ -38,6 +38,9 @@ namespace SolleRel.TalraTor
         private ContactBase _contactBase;
         private IContactManager _mgrContact;
         private IPersonalGroupManager _mgrPersonalGroup;//目前无用（如果需要使用需要进行初始化化）
+        // Drives the client's GlobalTimer (keep-alive, retries, re-subscribes) every 100 ms, as the
+        // timer of a main window would; it is re-armed after each tick, so ticks never overlap.
+        private System.Threading.Timer _globalTimer;
 
         public ConversationControl ConversationControl {
             get { return _mgrConversation; }
@@ -284,6 +287,16 @@ namespace SolleRel.TalraTor
                 }
             } catch (Exception ex) {
                 ClientLogger.WriteException(ex);
+            }
+
+            _globalTimer = new System.Threading.Timer(GlobalTimer_Tick, null, 100, System.Threading.Timeout.Infinite);
+        }
+
+        private void GlobalTimer_Tick(object state) {
+            try {
+                GlobalTimer.OnTick(this, EventArgs.Empty);
+            } finally {
+                _globalTimer.Change(100, System.Threading.Timeout.Infinite);
             }
         }
 

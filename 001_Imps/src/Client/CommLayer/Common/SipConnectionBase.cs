@@ -4,7 +4,7 @@ using System.Net;
 using Imps.Client.Base;
 using Imps.Client.Base.Comm;
 using System.Threading;
-using Imps.Client.Resource.StringTable;
+using static Imps.Client.Resource.StringTable;
 using Imps.Base;
 using Imps.Base.Sipc;
 using Imps.Client.Utils;

@@ -13,7 +13,7 @@ namespace Imps.Client.CommLayer.HTSipConnection
     using Imps.Client.CommLayer.Common;
     using Imps.Client.CommLayer.NetworkDetect;
     using Imps.Client.CommLayer.TcpSipConnection;
-    using Imps.Client.Resource.StringTable;
+    using static Imps.Client.Resource.StringTable;
     using Imps.Client.Utils;
     using Imps.Client.Core;
 

@@ -4,7 +4,7 @@ namespace Imps.Client.CommLayer.NetworkDetect
     using System.Net;
     using System.Threading;
     using Imps.Client.Core;
-    using Imps.Client.Resource.StringTable;
+    using static Imps.Client.Resource.StringTable;
     using NetworkDetectString = Imps.Client.Resource.StringTable.NetworkDetect;
 
     /// <summary>

@@ -5,7 +5,7 @@ namespace Imps.Client.CommLayer.NetworkDetect
     using System.Net.NetworkInformation;
     using System.Threading;
     using Imps.Client.Core;
-    using Imps.Client.Resource.StringTable;
+    using static Imps.Client.Resource.StringTable;
     using Imps.Client.Utils;
     using NetworkDetectString = Imps.Client.Resource.StringTable.NetworkDetect;
 

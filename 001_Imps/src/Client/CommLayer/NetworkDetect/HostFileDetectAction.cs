@@ -4,7 +4,7 @@ namespace Imps.Client.CommLayer.NetworkDetect
     using System.Collections.Generic;
     using System.IO;
     using System.Threading;
-    using Imps.Client.Resource.StringTable;
+    using static Imps.Client.Resource.StringTable;
     using Imps.Client.Utils;
     using Imps.Utils;
     using NetworkDetectString = Imps.Client.Resource.StringTable.NetworkDetect;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Threading;
-using Imps.Client.Resource.StringTable;
+using static Imps.Client.Resource.StringTable;
 using Imps.Client.Utils;
 
 namespace Imps.Client.CommLayer.NetworkDetect

@@ -347,7 +347,7 @@ namespace Imps.Client.CommLayer.SocksSipConnection {
 
     internal sealed class UdpAssociateSocks5Message : RequirmentSocks5Message {
         public UdpAssociateSocks5Message() {}
-        public UdpAssociateSocks5Message(string dstAddr, int dstPort) : base(RequirementType.Associate, dstAddr, dstPort) {}
+        public UdpAssociateSocks5Message(string dstAddr, int dstPort) : base(RequirementType.UdpAssociate, dstAddr, dstPort) {}
     }
 
     /// <summary>

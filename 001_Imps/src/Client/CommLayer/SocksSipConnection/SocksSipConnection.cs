@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using Imps.Client.Base;
 using Imps.Client.CommLayer.Common;
-using Imps.Client.Resource.StringTable;
+using static Imps.Client.Resource.StringTable;
 using Imps.Client.Utils;
 
 #endregion

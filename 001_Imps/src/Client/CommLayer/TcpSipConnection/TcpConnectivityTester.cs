@@ -4,7 +4,7 @@ using System;
 using System.Threading;
 using Imps.Client.Base;
 using Imps.Client.Core;
-using Imps.Client.Resource.StringTable;
+using NetworkSettingOption = Imps.Client.Resource.StringTable.NetworkSettingOption;
 using Imps.Client.Utils;
 
 #endregion

@@ -7,7 +7,7 @@ namespace Imps.Client.CommLayer.TcpSipConnection
     using Imps.Client.CommLayer.Common;
     using Imps.Client.CommLayer.NetworkDetect;
     using Imps.Client.Base;
-    using Imps.Client.Resource.StringTable;
+    using static Imps.Client.Resource.StringTable;
     using Imps.Client.Utils;
 
     #region

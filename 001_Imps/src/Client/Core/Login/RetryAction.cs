@@ -4,7 +4,7 @@ namespace Imps.Client.Core.Login {
 	using System.Net.Sockets;
 	using System.Windows.Forms;
 
-	using Utils;
+	using Imps.Utils;
 
 	/// <summary>
 	/// Defines a retry action.

@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 
 using Imps.Utils;
 using Imps.Client.Base;
+using Imps.Client.Base.Comm;
 using Imps.Client.Utils;
 
 

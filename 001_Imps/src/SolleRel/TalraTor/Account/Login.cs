@@ -55,7 +55,7 @@ namespace SolleRel.TalraTor.Account {
             bool bIDTypeError = (rootc < '1') || (rootc > '9') || !Int64.TryParse(userid, out id);
             bool bPWError = password.Length <= 0;
             bool checkSidLogin =ImpsHelper.IsSid(id);
-            bool checkCmccMobileNoLogin =ImpsHelper.IsCmccMobileNo(id);
+            bool checkCmccMobileNoLogin =ImpsHelper.IsSelmelinMobileNo(id);
 
             if (bIDTypeError||id <= 0 || (!checkSidLogin && !checkCmccMobileNoLogin)){
                 return false;

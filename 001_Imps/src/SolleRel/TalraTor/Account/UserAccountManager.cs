@@ -3,7 +3,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Imps.Client;
 using Imps.Client.Core;
-using Imps.Client.Core.UserAccounts;
+using static Imps.Client.Core.UserAccounts;
 using Imps.Client.Pc;
 using Imps.Client.Utils;
 using Imps.Common;

@@ -112,7 +112,7 @@ namespace Imps.Client.Core.P2P.BlockingTransportor
                                                 {
                                                     byte[] okBuffer = Encoding.UTF8.GetBytes("ShutdownOK");
                                                     socket.BeginSend(okBuffer, 0, okBuffer.Length,
-                                                        SocketFlags.None, sendResult => socket.EndSend(sendResult), null);
+                                                        SocketFlags.None, sendResult => { try { socket.EndSend(sendResult); } catch { } }, null);
                                                 }
                                                 catch (Exception ee)
                                                 {

@@ -1,9 +1,0 @@
-using System.Net.Sockets;
-using Imps.Client.CommLayer.SocksSipConnection;
-using Imps.Client.Core;
-using Imps.Client.Resource;
-using Imps.Client.Utils;
-
-namespace Imps.Client.CommLayer.NetworkDetect
-{
-}

@@ -1,0 +1,10 @@
+namespace Imps.Client.Core
+{
+    /// <summary>
+    /// Horoscope in personal info ("horoscope" attribute); 0 when not set.
+    /// </summary>
+    public enum Horoscope
+    {
+        Unknown = 0
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolleRel.TalraTor
+{
+    /// <summary>
+    /// The conversations of the SDK (see TalraTor.ConversationManager).
+    /// </summary>
+    public interface IConversationManager
+    {
+    }
+}
