@@ -115,6 +115,7 @@ namespace Stubs.ImServer
 				a.Score = Int(e, "score");
 				a.Level = Int(e, "level");
 				a.LevelScore = Int(e, "level-score");
+				if (e.GetAttribute("sms-off").Length > 0) a.SmsOffUntil = DateTime.UtcNow + TimeSpan.Parse(e.GetAttribute("sms-off"));
 				foreach (XmlElement le in e.SelectNodes("buddy-list")) {
 					BuddyList list = new BuddyList { Id = int.Parse(le.GetAttribute("id")), Name = le.GetAttribute("name") };
 					a.Lists.Add(list);

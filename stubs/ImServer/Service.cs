@@ -300,12 +300,18 @@ namespace Stubs.ImServer
 		string Presence(Account a)
 		{
 			int value = a.Online ? a.Presence : 0;
-			TimeSpan smsOff = a.SmsOffUntil > DateTime.UtcNow ? a.SmsOffUntil - DateTime.UtcNow : TimeSpan.Zero;
-			smsOff = new TimeSpan(smsOff.Days, smsOff.Hours, smsOff.Minutes, smsOff.Seconds);
 			return "<presence uri=\"" + Esc(Book.UriOf(a)) + "\"><basic value=\"" + value + "\" desc=\"" + Esc(a.Online ? a.PresenceDesc : "")
 				+ "\" device-type=\"PC\" device-caps=\"" + Esc(a.Online ? a.DeviceCaps : "") + "\"/>"
 				+ "<personal nickname=\"" + Esc(a.Nickname) + "\" impresa=\"" + Esc(a.Impresa) + "\"/>"
-				+ "<extended type=\"sms\">" + smsOff.ToString("c") + "</extended></presence>";
+				+ SmsStatus(a) + "</presence>";
+		}
+
+		// The SMS status: how long a still takes no SMS (0 = takes SMS).
+		static string SmsStatus(Account a)
+		{
+			TimeSpan smsOff = a.SmsOffUntil > DateTime.UtcNow ? a.SmsOffUntil - DateTime.UtcNow : TimeSpan.Zero;
+			smsOff = new TimeSpan(smsOff.Days, smsOff.Hours, smsOff.Minutes, smsOff.Seconds);
+			return "<extended type=\"sms\">" + smsOff.ToString("c") + "</extended>";
 		}
 
 		// BN presence to s about the given accounts (the client does not answer BN).
@@ -318,6 +324,16 @@ namespace Stubs.ImServer
 			SipcMsg n = NewRequest(s, "BN", s.CallIdFor("notify")).Add("N", "presence");
 			n.BodyText = sb.ToString();
 			Console.WriteLine("#{0} -> BN presence ({1} contact(s))", s.No, about.Count);
+			s.Send(n);
+		}
+
+		// BN presence to s about its own user: the client subscribes to its own extended presence only
+		// (the SMS status).
+		void NotifyOwnPresence(Session s)
+		{
+			SipcMsg n = NewRequest(s, "BN", s.CallIdFor("notify")).Add("N", "presence");
+			n.BodyText = "<events><event type=\"PresenceChanged\"><presence uri=\"" + Esc(Book.UriOf(s.User)) + "\">" + SmsStatus(s.User) + "</presence></event></events>";
+			Console.WriteLine("#{0} -> BN own presence", s.No);
 			s.Send(n);
 		}
 
@@ -599,11 +615,13 @@ namespace Stubs.ImServer
 				return;
 			}
 			List<Account> about = new List<Account>();
+			bool own = false;
 			StringBuilder sb = new StringBuilder("<results><subscription><contacts>");
 			foreach (XmlNode c in body.SelectNodes("//subscription/contacts/contact")) {
 				string uri = Attr(c, "uri") ?? "";
 				Account a = Book.FindAccount(uri);
 				sb.Append("<contact uri=\"" + Esc(uri) + "\"" + (a == null && AccountBook.TelNumber(uri) == null ? " status-code=\"404\"" : "") + "/>");
+				if (a == s.User) own = sub;
 				if (a == null || a == s.User) continue;
 				if (sub) {
 					s.Watching.Add(a.Sid);
@@ -614,6 +632,7 @@ namespace Stubs.ImServer
 			sb.Append("</contacts></subscription></results>");
 			Reply(s, Ok(m, sb.ToString()).Add("X", sub ? SubscribeExpires.ToString() : "0"));
 			if (sub) NotifyPresence(s, about);
+			if (own) NotifyOwnPresence(s);
 		}
 
 		#endregion
