@@ -64,43 +64,21 @@ namespace Imps.Client.Core
             if (desc == null)
                 desc = string.Empty;
 
-            SipRequest req = _owner.CreateSipRequest("S");
-            req.Message.AddHeader(new SipcEventHeader(ConstTable.SipCommand.SetPresence));
-            req.Context = op;
-
-            StringWriter sw = new StringWriter();
-            XmlHelper.CreateXmlWriterForSipRequest(sw, null, (XmlWriter writer, object context) =>
+            SendSetPresence(op, writer =>
             {
-                writer.WriteStartElement("presence");
                 writer.WriteStartElement("basic");
                 writer.WriteAttributeString("value", GetServerPresence((int)presence).ToString());
                 writer.WriteAttributeString("desc", desc);
                 writer.WriteEndElement();
-                writer.WriteEndElement();
-            });
-            req.Message.Body = sw.ToString();
-
-            ErrorHelper.HandleSendRequestErrorAndTimeout(req, _owner, op, StringTable.Presence.MsgChangeFailed);
-            req.FinalResponseReceived += delegate(object sender, SipResponseReceivedEventArgs e)
+            }, delegate
             {
-                if (!e.Response.IsOK)
-                {
-                    LogHelper.LogReceivedSipMessage(e.Response);
-                    _owner.FireImpsErrorInUiThread(new ImpsErrorEventArgs(StringTable.Presence.MsgChangeFailed), op);
-                    return;
-                }
-
                 using (new Suspender(this))
                 {
                     RealValue = (int)presence;
                     Text = desc;
                 }
                 _owner._lastPresence = new UserLastPresence(_owner, presence, PreviousPresencePriority);
-
-                if (op != null)
-                    op.FireSuccessedInUiThread(EventArgs.Empty);
-            };
-            _owner.SendSipMessage(req);
+            });
         }
 
         /// <summary>
@@ -114,6 +92,25 @@ namespace Imps.Client.Core
                 return false;
             TimeSpan proposed = smsStatus.ProposedValue;
 
+            SendSetPresence(op, writer =>
+            {
+                writer.WriteStartElement("extended");
+                writer.WriteAttributeString("type", "sms");
+                writer.WriteString(proposed.ToString());
+                writer.WriteEndElement();
+            }, delegate
+            {
+                SmsStatus = new ProposedData<TimeSpan>(proposed);
+            });
+            return true;
+        }
+
+        /// <summary>
+        /// Sends S SetPresence with the given child of &lt;presence&gt;; on 200 applies the change and
+        /// op gets Successed, otherwise the change failure is reported.
+        /// </summary>
+        private void SendSetPresence(AsyncBizOperation op, Action<XmlWriter> writePresence, Action applyChange)
+        {
             SipRequest req = _owner.CreateSipRequest("S");
             req.Message.AddHeader(new SipcEventHeader(ConstTable.SipCommand.SetPresence));
             req.Context = op;
@@ -122,10 +119,7 @@ namespace Imps.Client.Core
             XmlHelper.CreateXmlWriterForSipRequest(sw, null, (XmlWriter writer, object context) =>
             {
                 writer.WriteStartElement("presence");
-                writer.WriteStartElement("extended");
-                writer.WriteAttributeString("type", "sms");
-                writer.WriteString(proposed.ToString());
-                writer.WriteEndElement();
+                writePresence(writer);
                 writer.WriteEndElement();
             });
             req.Message.Body = sw.ToString();
@@ -140,13 +134,12 @@ namespace Imps.Client.Core
                     return;
                 }
 
-                SmsStatus = new ProposedData<TimeSpan>(proposed);
+                applyChange();
 
                 if (op != null)
                     op.FireSuccessedInUiThread(EventArgs.Empty);
             };
             _owner.SendSipMessage(req);
-            return true;
         }
 
         /// <summary>
