@@ -86,7 +86,7 @@ namespace Imps.Base.Sipc
 			string[] paras = value.Substring(pos + 1).Split(new char[] { ',' });
 			foreach (string pv in paras)
 			{
-				string[] arr = pv.Trim().Split(new char[] { '=' });
+				string[] arr = pv.Trim().Split(new char[] { '=' }, 2);
 				// Keys match case-insensitively. Unknown keys and entries without '=' are ignored.
 				if (arr.Length > 1)
 				{
