@@ -574,6 +574,7 @@ namespace Imps.Client.CommLayer.Common
             }
             catch (Exception ex)
             {
+                RemovePairUpMessage(message);
                 SipMessageHelper.RaiseSendMessageFailed(
                     message, ex, ClientCommLayerString.DefaultSendFaildText, RaiseSendFailed);
                 LogError(ex);
