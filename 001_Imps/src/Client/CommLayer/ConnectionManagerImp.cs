@@ -226,11 +226,10 @@ namespace Imps.Client.CommLayer
         {
             System.Diagnostics.Trace.WriteLine(string.Format("[{0:HH-mm-ss.ffff}]FixWebProxy - useDirect={1}, useHttpProxy={2}, useIeProxy={3}",
                 DateTime.Now, useDirect, useHttpProxy, useIeProxy));
-            NetworkSetting setttings = NetworkSetting.Instance;
             if (useDirect)
             {
                 //try no proxy
-                if (!setttings.UseHttpProxy || TestWebProxy(null))
+                if (!useHttpProxy || TestWebProxy(null))
                     return null;
             }
 
@@ -241,7 +240,7 @@ namespace Imps.Client.CommLayer
 
                 // IE mode uses the system default proxy even when no host is given.
                 IWebProxy proxy = useIeProxy ? (IWebProxy)WebRequest.DefaultWebProxy : new WebProxy(proxyHost, proxyPort);
-                if (!string.IsNullOrEmpty(username) && setttings.UseHttpProxy)
+                if (!string.IsNullOrEmpty(username) && useHttpProxy)
                 {
                     int index = username.IndexOf('\\');
                     if (index >= 0)
@@ -479,10 +478,11 @@ namespace Imps.Client.CommLayer
                 DoTcpTestSuccessed = false;
                 _tcpTestWaitEvent.Set();
             };
-            // This return leaves _User.Uri set to the placeholder, because it happens before the
-            // restore.
+            // This return restores _User.Uri itself, because it happens before the restore
+            // below.
             if (webProxy != null && !TestHttps(webProxy))
             {
+                _User.Uri = uri;
                 DoCallBack(callback, TestConnectionStatus.Failed, StringTable.NetworkSettingOption.TestConnectionFailed);
                 return;
             }
