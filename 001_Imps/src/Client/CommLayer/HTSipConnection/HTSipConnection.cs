@@ -276,14 +276,18 @@ namespace Imps.Client.CommLayer.HTSipConnection
             {
                 if (_clientSocket.Poll(100000, SelectMode.SelectRead))
                 {
-                    // Data keeps being appended until the peer closes, the buffer fills, or the
-                    // silent polls run out.
+                    // Data keeps being appended until the peer closes, the buffer fills, the
+                    // headers end, or the silent polls run out.
                     int received = _clientSocket.Receive(buffer, length, buffer.Length - length, SocketFlags.None);
                     if (received <= 0)
                     {
                         break;
                     }
                     length += received;
+                    if (Encoding.ASCII.GetString(buffer, 0, length).Contains("\r\n\r\n"))
+                    {
+                        break;
+                    }
                 }
                 else
                 {
