@@ -500,9 +500,11 @@ namespace Imps.Client.CommLayer.HttpSipConnection
                     var response = wex.Response as HttpWebResponse;
                     if (response != null)
                     {
+                        var statusCode = response.StatusCode;
+                        response.Close();
                         // These three statuses end the attempt at once with a specific message;
                         // other HTTP statuses fall through to the normal retry count.
-                        switch (response.StatusCode)
+                        switch (statusCode)
                         {
                             case HttpStatusCode.Unauthorized:
                                 throw new SipConnectionException(StringTable.User.SsiCredentialExpired, wex);
@@ -643,6 +645,7 @@ namespace Imps.Client.CommLayer.HttpSipConnection
         {
             CloseTimer();
             _Timer = new Timer(RunningProc);
+            _CurTimeSpan = _NormalRequestPeriod;
             KeepTimer(_NormalRequestPeriod, _MaxRequestPeriod);
         }
 
