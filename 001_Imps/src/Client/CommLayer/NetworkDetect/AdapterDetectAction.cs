@@ -43,7 +43,10 @@ namespace Imps.Client.CommLayer.NetworkDetect
 
         private void StartDetect(object state)
         {
-            Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.AdapterDetectAction";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.AdapterDetectAction";
+            }
             List<DetectResult> details = new List<DetectResult>();
 
             try
