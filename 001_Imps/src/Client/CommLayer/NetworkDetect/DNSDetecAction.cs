@@ -39,7 +39,10 @@ namespace Imps.Client.CommLayer.NetworkDetect
 
         private void StartDetect(object state)
         {
-            Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.DNSDetecAction";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.DNSDetecAction";
+            }
             List<DetectResult> details = new List<DetectResult>();
             int failedCount = 0;
             // With no server names the loop never runs and the stage passes with no details.
