@@ -48,7 +48,10 @@ namespace Imps.Client.CommLayer.NetworkDetect
 
         private void StartDetect(object state)
         {
-            Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.GateWayDetectAction";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.GateWayDetectAction";
+            }
             List<DetectResult> details = new List<DetectResult>();
             Queue<GatewayIPAddressInformation> gateways = new Queue<GatewayIPAddressInformation>();
             try
