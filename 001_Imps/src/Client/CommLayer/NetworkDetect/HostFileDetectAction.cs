@@ -51,7 +51,10 @@ namespace Imps.Client.CommLayer.NetworkDetect
 
         private void StartDetect(object state)
         {
-            Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.HostFileDetectAction";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.HostFileDetectAction";
+            }
             List<DetectResult> details = new List<DetectResult>();
 
             string hostFilePath = string.Empty;
