@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading;
 using static Imps.Client.Resource.StringTable;
@@ -53,13 +54,12 @@ namespace Imps.Client.CommLayer.NetworkDetect
                     foreach (UnicastIPAddressInformation unicastIPAddress in networkInterface.GetIPProperties().UnicastAddresses)
                     {
                         string ip = unicastIPAddress.Address.ToString();
-                        // Only the IPv4 loopback text is skipped; other loopback forms such as ::1
-                        // count as usable addresses.
-                        if (ip != "127.0.0.1")
+                        // Loopback addresses, IPv4 and IPv6, are skipped.
+                        if (!IPAddress.IsLoopback(unicastIPAddress.Address))
                         {
-                            // Addresses starting with "169" are listed as failed and not counted
-                            // as usable.
-                            if (ip.StartsWith("169"))
+                            // Addresses starting with "169" and IPv6 link-local addresses are listed
+                            // as failed and not counted as usable.
+                            if (ip.StartsWith("169") || unicastIPAddress.Address.IsIPv6LinkLocal)
                             {
                                 details.Add(new DetectResult(DetectStatus.Failed, ip));
                             }
