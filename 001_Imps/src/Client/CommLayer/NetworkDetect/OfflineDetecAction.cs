@@ -38,16 +38,16 @@ namespace Imps.Client.CommLayer.NetworkDetect
         }
 
         /// <summary>
-        /// IsOfflineSetting raises the finished event itself, so the event below fires a second
-        /// time for the same detail list.
+        /// IsOfflineSetting raises the finished event itself for the detail list.
         /// </summary>
         private void StartDetect(object state)
         {
-            Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.OfflineDetecAction";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.OfflineDetecAction";
+            }
             List<DetectResult> detail = new List<DetectResult>();
             IsOfflineSetting(detail);
-
-            FireDetecFinsihedEvent(this, new DetectEventArgs(true, detail));
         }
 
         /// <summary>
