@@ -129,7 +129,9 @@ namespace Imps.Client.CommLayer.SocksSipConnection
                     stream.WriteByte((byte)(this.DstPort >> 8));
                     stream.WriteByte((byte)(this.DstPort));
                     //写入目标地址
-                    byte[] ipAdd = System.Net.Dns.GetHostEntry(DstAddr).AddressList[0].GetAddressBytes();
+                    System.Net.IPAddress[] addrs = System.Net.Dns.GetHostEntry(DstAddr).AddressList;
+                    System.Net.IPAddress addr = Array.Find(addrs, delegate(System.Net.IPAddress a) { return a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork; });
+                    byte[] ipAdd = (addr ?? addrs[0]).GetAddressBytes();
                     // The IPv4 address field is exactly 4 bytes, so an IPv6 result cannot be
                     // encoded.
                     if (ipAdd.Length != 4)
