@@ -259,13 +259,14 @@ namespace Imps.Client.CommLayer.SocksSipConnection {
                 }
 
                 int len = value.Split('.').Length;
-                if (len == 4) {
+                bool numeric = IsNumericAddress(value);
+                if (len == 4 && numeric) {
                     _atyp = HostNameType.Ip4;
                 }
-                else if (len == 16) {
+                else if (len == 16 && numeric) {
                     _atyp = HostNameType.Ip6;
                 }
-                else if (len <= 2) {
+                else if (!numeric || len <= 2) {
                     _atyp = HostNameType.HostName;
                 }
                 else {
@@ -274,6 +275,16 @@ namespace Imps.Client.CommLayer.SocksSipConnection {
 
                 _dstAddr = value;
             }
+        }
+
+        private static bool IsNumericAddress(string value) {
+            foreach (string segment in value.Split('.')) {
+                byte b;
+                if (!byte.TryParse(segment, out b)) {
+                    return false;
+                }
+            }
+            return true;
         }
 
         public HostNameType Atyp {
