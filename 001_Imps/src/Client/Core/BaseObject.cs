@@ -33,9 +33,8 @@ namespace Imps.Client.Core
         protected PropertyDictionary()
         {
             _data = new Dictionary<string, object>();
-            // The lock is the dictionary instance itself, which means Clear swaps the lock along
-            // with the data. A thread still holding the old lock can run at the same time as one
-            // using the new one.
+            // The lock is the dictionary instance itself; Clear empties it in place, so the lock
+            // stays the same for the life of the object.
             _syncRoot = _data;
             _modified = false;
         }
@@ -75,11 +74,14 @@ namespace Imps.Client.Core
             {
                 // Created on demand, so a dictionary that never changes never allocates event
                 // args.
-                if (_eventArgs == null)
+                lock (SyncRoot)
                 {
-                    _eventArgs = new PropertiesChangedEventArgs();
+                    if (_eventArgs == null)
+                    {
+                        _eventArgs = new PropertiesChangedEventArgs();
+                    }
+                    return _eventArgs;
                 }
-                return _eventArgs;
             }
         }
 
@@ -125,7 +127,10 @@ namespace Imps.Client.Core
         {
             // The change is always recorded, even while updates are suspended, so that
             // ResumeUpdate or ForceUpdate can deliver it later.
-            InnerEventArgs.AddChangedProperty<T>(propertyName, context);
+            lock (SyncRoot)
+            {
+                InnerEventArgs.AddChangedProperty<T>(propertyName, context);
+            }
             InnerFirePropertyChanged();
         }
 
@@ -136,13 +141,18 @@ namespace Imps.Client.Core
         protected void InnerFirePropertyChanged()
         {
             // fire the event.
-            if (_suspendCount > 0 || InnerEventArgs.Count == 0)
-                return;
-            // Passes the field rather than InnerEventArgs; the Count check above has already
-            // created it, so it is non-null here.
-            OnPropertiesChanged(_eventArgs);
-            // reinitialize a new event args.
-            _eventArgs = null;
+            PropertiesChangedEventArgs args;
+            lock (SyncRoot)
+            {
+                if (_suspendCount > 0 || InnerEventArgs.Count == 0)
+                    return;
+                // Takes the field rather than InnerEventArgs; the Count check above has already
+                // created it, so it is non-null here.
+                args = _eventArgs;
+                // reinitialize a new event args.
+                _eventArgs = null;
+            }
+            OnPropertiesChanged(args);
         }
 
 
@@ -284,9 +294,12 @@ namespace Imps.Client.Core
         /// <param name="propertyName"></param>
         protected void TryRemove(string propertyName)
         {
-            // This is not locked, unlike the other accessors, and removal raises no change event.
-            if (this._data.ContainsKey(propertyName))
-                this._data.Remove(propertyName);
+            // Removal raises no change event.
+            lock (SyncRoot)
+            {
+                if (this._data.ContainsKey(propertyName))
+                    this._data.Remove(propertyName);
+            }
         }
 
         #region ISuspendable 成员
@@ -383,11 +396,14 @@ namespace Imps.Client.Core
 
         internal virtual void Clear()
         {
-            // Replaces the dictionary and its lock rather than clearing it in place. Pending event
+            // Clears the dictionary in place, keeping the same lock. Pending event
             // args and the suspend count are left as they are.
-            _data = new Dictionary<string, object>();
-            _syncRoot = _data;
-            _modified = false;
+            lock (SyncRoot)
+            {
+                _data.Clear();
+                _syncRoot = _data;
+                _modified = false;
+            }
         }
 
         private static object ForceGetDictionaryValue(IDictionary<string, object> dict, string key)
