@@ -341,39 +341,39 @@ namespace Imps.Client.Core
                     {
                         case "tone-name":
                             {
-                                // InnerXml keeps entity escapes and any markup, so text such as
-                                // &amp; is stored as written, not decoded.
-                                ToneName = childNode.InnerXml;
+                                // InnerText decodes entity escapes, so text such as &amp; is
+                                // stored as the character it stands for.
+                                ToneName = childNode.InnerText;
                                 break;
                             }
                         case "singer":
                             {
-                                Singer = childNode.InnerXml;
+                                Singer = childNode.InnerText;
                                 break;
                             }
                         case "prelisten-url":
                             {
-                                Url = childNode.InnerXml;
+                                Url = childNode.InnerText;
                                 break;
                             }
                         case "sp-name":
                             {
-                                ServiceProvider = childNode.InnerXml;
+                                ServiceProvider = childNode.InnerText;
                                 break;
                             }
                         case "region":
                             {
-                                Region = childNode.InnerXml;
+                                Region = childNode.InnerText;
                                 break;
                             }
                         case "tone-code":
                             {
-                                ToneCode = childNode.InnerXml;
+                                ToneCode = childNode.InnerText;
                                 break;
                             }
                         case "tone-info":
                             {
-                                ToneInfo = childNode.InnerXml;
+                                ToneInfo = childNode.InnerText;
                                 break;
                             }
                         case "price":
