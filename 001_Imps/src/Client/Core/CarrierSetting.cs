@@ -159,6 +159,13 @@ namespace Imps.Client.Core
                             _systemSetting.SetPropertyValue<bool>(node.Name, tempVal);
                         }
                         break;
+                    case "SupportOtherOperator":
+                        {
+                            bool tempVal = false;
+                            bool.TryParse(node.InnerText, out tempVal);
+                            _systemSetting.SetPropertyValue<bool>("SupportOtherCarrier", tempVal);
+                        }
+                        break;
                     default:
                         // Every other child is stored as its raw inner XML string, markup
                         // included, under the element name.
@@ -179,9 +186,8 @@ namespace Imps.Client.Core
             sb.Append(string.Format("<ImpsServiceLocalName>{0}</ImpsServiceLocalName>", ImpsServiceLocalName));
             sb.Append(string.Format("<ImpsServiceEnglishName>{0}</ImpsServiceEnglishName>", ImpsServiceEnglishName));
             sb.Append(string.Format("<MatchSubscribeNeeded>{0}</MatchSubscribeNeeded>", MatchSubscribeNeeded));
-            // The element is written as SupportOtherOperator, while LoadXml stores it under that
-            // name, not under SupportOtherCarrier, so this value does not read back into
-            // SupportOtherCarrier.
+            // The element is written as SupportOtherOperator; LoadXml stores it under
+            // SupportOtherCarrier, so this value reads back into SupportOtherCarrier.
             sb.Append(string.Format("<SupportOtherOperator>{0}</SupportOtherOperator>", SupportOtherCarrier));
             sb.Append(string.Format("<SupportFederation>{0}</SupportFederation>", SupportFederation));
             sb.Append(string.Format("<SupportedLanguages>{0}</SupportedLanguages>", string.Join(",", SupportedLanguages)));
