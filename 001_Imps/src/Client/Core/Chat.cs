@@ -666,7 +666,7 @@ namespace Imps.Client.Core {
                                                     // On the last allowed line the rest of the text is
                                                     // drawn with an ellipsis and not just the fitting
                                                     // chars.
-                                                    if (lineCount >= maxLines - 1)
+                                                    if (maxLines > 0 && lineCount >= maxLines - 1)
                                                     {
                                                         sfmt.Trimming = StringTrimming.EllipsisCharacter;
                                                         g.DrawString(str, font, linkbrush, new RectangleF(left, y, boxSize.Width, boxSize.Height), sfmt);
@@ -851,7 +851,10 @@ namespace Imps.Client.Core {
                             // Unlike the wrap above, this break adds height even past maxLines.
                             if (linei != lines.GetUpperBound(0) && left != 0)
                             {
-
+                                if (ret.Width < left)
+                                {
+                                    ret.Width = left;
+                                }
                                 ret.Height += lineSpace;
                                 left = 0;
                                 line++;
@@ -880,6 +883,10 @@ namespace Imps.Client.Core {
                     else
                         throw new Exception("Unsupport rich_string inner object");
                 }
+            }
+            if (ret.Width < left)
+            {
+                ret.Width = left;
             }
             left = 0;
             return ret;
