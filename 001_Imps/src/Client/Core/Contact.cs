@@ -218,7 +218,7 @@ namespace Imps.Client.Core
         }
         public Boolean IsAllowContact
         {
-            get { return this.Permissions.PermissionPointContact.FinalValue == 2; }
+            get { return this.Permissions.PermissionPointContact.FinalValue != 2; }
         }
         public Boolean IsOpenIdentity
         {
