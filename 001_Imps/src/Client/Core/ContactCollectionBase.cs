@@ -94,16 +94,19 @@ namespace Imps.Client.Core
         }
 
         /// <summary>
-        /// Not locked, unlike Add and Remove, so it can race with them.
+        /// Locked, like Add and Remove.
         /// </summary>
         public virtual void Clear()
         {
-            _col.Clear();
-            _contactDicMsisdn.Clear();
-            _contactDicImpsSip.Clear();
-            if (_contactDicGalrotroMessengerId != null)
+            lock (SyncRoot)
             {
-                _contactDicGalrotroMessengerId.Clear();
+                _col.Clear();
+                _contactDicMsisdn.Clear();
+                _contactDicImpsSip.Clear();
+                if (_contactDicGalrotroMessengerId != null)
+                {
+                    _contactDicGalrotroMessengerId.Clear();
+                }
             }
         }
 
