@@ -997,7 +997,7 @@ namespace Imps.Client.Core
 				{
 					this.MobileNo = this.OwnerUri.MobileNo;
 				}
-				else if (string.IsNullOrEmpty(this.MobileNo))
+				else if (!string.IsNullOrEmpty(mobileNo) || string.IsNullOrEmpty(this.MobileNo))
 				{
 					this.MobileNo = mobileNo;
 				}
