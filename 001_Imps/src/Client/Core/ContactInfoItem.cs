@@ -170,7 +170,7 @@ namespace Imps.Client.Core
 
 		public override int GetHashCode()
 		{
-			int hash = _contactSet.GetHashCode();
+			int hash = _contactSet != null ? _contactSet.GetHashCode() : 0;
 			if ( this._userSet != null )
 				hash = hash & this._userSet.GetHashCode();
 
