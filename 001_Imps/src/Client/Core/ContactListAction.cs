@@ -112,6 +112,7 @@ namespace Imps.Client.Core
                 // it. It is reused by later runs.
                 if (waitContactList == null)
                     waitContactList = new AutoResetEvent(false);
+                waitContactList.Reset();
                 InnerExecute(User);
                 // On timeout the failure is reported, and the returned result is false unless a
                 // handler has already set it.
