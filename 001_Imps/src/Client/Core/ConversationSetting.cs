@@ -37,7 +37,7 @@ namespace Imps.Client.Core
         [ConfigCategory(ConfigCategory.LocalWindowsAccount)]
         public ProposedData<bool> SoundEnabled
         {
-            get { return new ProposedData<bool>(true); }
+            get { return InnerGetPropertyValue("SoundEnabled", new ProposedData<bool>(true)); }
             internal set { InnerSetPropertyValue("SoundEnabled", value); }
         }
 
@@ -743,7 +743,7 @@ namespace Imps.Client.Core
             string rtn = string.Format("<{0}>", RootNode);
             // The raw field is written, not the property, so the default path is saved as empty
             // and continues to follow ImpsPathInfo.
-            rtn += string.Format("<{0}>{1}</{0}>", "DefaultShareContentSavePath", _DefaultShareContentSavePath);
+            rtn += string.Format("<{0}><![CDATA[{1}]]></{0}>", "DefaultShareContentSavePath", _DefaultShareContentSavePath);
             rtn += string.Format("<{0}>{1}</{0}>", "Font", StrFont);
 
             rtn += string.Format("<{0}>{1}</{0}>", "LastX", LastX);
