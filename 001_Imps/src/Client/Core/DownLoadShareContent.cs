@@ -31,6 +31,8 @@ namespace Imps.Client.Core
 
         private Contact _from;
 
+        private bool _p2pStartPending;
+
         public DownLoadShareContent(Dialog dialog, Contact from, string id, P2PSessionFinder finder, AllEndPoints _myEndPoints, OtherSideOption option,Peer remotePeer)
             : base(new Guid(id), null, dialog.Owner)
         {
@@ -66,6 +68,14 @@ namespace Imps.Client.Core
             if (TcpP2PSocket != null)
                 if (bIsP2PByhttps) PunchingResult = new TcpConnectingResult(P2pFinder.LocalPeer, P2pFinder.RemotePeer, TcpP2PSocket);
             P2pTransport = AbstractFileTransportor.CreateReceiver(PunchingResult, TransportingFile);
+            bool startNow;
+            lock (this)
+            {
+                startNow = _p2pStartPending && !IsCancel;
+                _p2pStartPending = false;
+            }
+            if (startNow)
+                AsyncStartP2P();
         }
 
         public Contact From
@@ -308,6 +318,8 @@ namespace Imps.Client.Core
                                         while (startPosition <= lastEndPosition)
                                         {
                                             readBytes = myStream.Read(dateCache, 0, dateCache.Length);
+                                            if (readBytes <= 0)
+                                                throw new WebException("Response stream ended before the requested range was complete.");
 
                                             // Each read is written at its absolute offset, so
                                             // short reads are placed correctly.
@@ -451,6 +463,14 @@ namespace Imps.Client.Core
 
         internal override void AsyncStartP2P()
         {
+            lock (this)
+            {
+                if (P2pTransport == null)
+                {
+                    _p2pStartPending = true;
+                    return;
+                }
+            }
             // The file is created with RemotePeer here, while the relay path uses the local
             // participant's peer.
             TransportingFile = new TransportingFile(FilePath, FileSize, FileName, LastTimeCompleteSize, First100MMd5,
