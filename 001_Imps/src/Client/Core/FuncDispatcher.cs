@@ -44,8 +44,8 @@ namespace Imps.Client.Core
 				throw new ArgumentNullException("method");
 
 			Control host2;
-			// Reading Handle forces handle creation, so a host without a handle gets one here.
-			if (host != null && host.Handle != IntPtr.Zero && host.Visible)
+			// A host without a created handle is skipped and the main window is used instead.
+			if (host != null && host.IsHandleCreated && host.Visible)
 			{
 				host2 = host;
 			}
