@@ -199,7 +199,7 @@ namespace Imps.Client.Core
                 if ((--this.tryTimes) > 0 && ExceptionHandler.IsRetryNeeded(e))
                 {
                     NotifyException(errorMessage, e);
-                    Execute();
+                    result = Execute();
                 }
                 else
                 {
@@ -221,7 +221,7 @@ namespace Imps.Client.Core
                             if (this.User.Sid > 0)
                             {
                                 ClearUri();
-                                Execute();
+                                result = Execute();
                             }
                             else
                             {
