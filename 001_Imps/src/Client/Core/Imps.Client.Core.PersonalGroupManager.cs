@@ -567,10 +567,13 @@ namespace Imps.Client.Core{
             AsyncGetAllPersonalInfo();
             this.AsyncSubscribeAllGroup(new AsyncBizOperation(), false);
             RegisterKeepAlive();
-            // This blocks the calling thread for 60 seconds before the group presence is
-            // published, so it must not be called on the UI thread.
-            Thread.Sleep(60000);
-            this.AsyncSetPresence(null, new AsyncBizOperation());
+            // The group presence is published 60 seconds later from a pool thread, so the
+            // calling thread is not blocked.
+            ThreadPool.QueueUserWorkItem(delegate(object state)
+            {
+                Thread.Sleep(60000);
+                this.AsyncSetPresence(null, new AsyncBizOperation());
+            });
         }
         //获取群联系人列表之后
         private void DoAfterGetGroupMemberList(PersonalGroup group)
@@ -1158,11 +1161,10 @@ namespace Imps.Client.Core{
                 writer.WriteAttributeString("category", groupInfo.Category);
                 writer.WriteAttributeString("tags", groupInfo.Tags);
                 writer.WriteAttributeString("introduce", groupInfo.Introduce);
-                writer.WriteAttributeString("bulletin ", groupInfo.Bulletin);
+                writer.WriteAttributeString("bulletin", groupInfo.Bulletin);
                 writer.WriteAttributeString("join-approved-type", ((int)groupInfo.ValidateType.Value).ToString());
-                // enable-searched is sent as "1" or "2", not "0". The attribute names for bulletin
-                // and enable-searched end with a space, as written here.
-                writer.WriteAttributeString("enable-searched ", groupInfo.EnableSearched == true ? "1" : "2");
+                // enable-searched is sent as "1" or "2", not "0".
+                writer.WriteAttributeString("enable-searched", groupInfo.EnableSearched == true ? "1" : "2");
                 writer.WriteEndElement();
             });
             req.Message.Body = sw.ToString();
@@ -2850,7 +2852,7 @@ namespace Imps.Client.Core{
             SipResponse resp = e.Response;
             AsyncBizOperation op = (AsyncBizOperation)resp.Request.Context;
             PersonalGroupMember member = op.ContextForBiz as PersonalGroupMember;
-            PersonalGroup group = new PersonalGroup(Owner, member.OwnerGroup.Uri.Raw);
+            PersonalGroup group = member.OwnerGroup;
             if (!resp.IsOK)
             {
                 LogHelper.LogReceivedSipMessage(resp);
