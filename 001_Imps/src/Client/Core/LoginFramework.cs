@@ -159,7 +159,14 @@ namespace Imps.Client.Core
 						break;
 					}
 					//可能由于网络原因导致连接中断
-					CheckConnectionState();
+					try
+					{
+						CheckConnectionState();
+					}
+					catch (Exception)
+					{
+						break;
+					}
 				}
 			}
 
@@ -187,7 +194,14 @@ namespace Imps.Client.Core
 							break;
 						}
 						//可能由于网络原因导致连接中断
-						CheckConnectionState();
+						try
+						{
+							CheckConnectionState();
+						}
+						catch (Exception)
+						{
+							break;
+						}
 					}
 				}
 			}
