@@ -322,7 +322,7 @@ namespace Imps.Client.Core
 
                     case "AutoHide":
                         bool.TryParse(node.InnerText, out b);
-                        AutoHide = false;
+                        AutoHide = b;
 
                         break;
 
