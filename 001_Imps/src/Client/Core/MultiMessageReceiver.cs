@@ -86,11 +86,10 @@ namespace Imps.Client.Core
 					}
 				}
 
-				// Reaching the overall total raises CriticalMessagesReceived, and
-				// AllMessagesReceived is never raised here.
+				// Reaching the overall total raises AllMessagesReceived.
 				if((--_allCount) <= 0)
 				{
-					OnCriticalMessagesReceived(EventArgs.Empty);
+					OnAllMessagesReceived(EventArgs.Empty);
 				}
 			}
 		}
