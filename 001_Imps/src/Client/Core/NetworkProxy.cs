@@ -13,7 +13,7 @@ namespace Imps.Client.Core
             this._ns = ns;
         }
         /// <summary>
-        /// With this constructor _ns stays null, so any setter will throw NullReferenceException.
+        /// With this constructor _ns stays null, so setters raise no change event.
         /// </summary>
         public NetworkProxy(string serverUri, int serverPort, string userName, string password)
         {
@@ -27,28 +27,28 @@ namespace Imps.Client.Core
         public String ServerUri
         {
             get { return _serverUri; }
-            set { _serverUri = value; this._ns.FireChangeEvent();}
+            set { _serverUri = value; if (this._ns != null) this._ns.FireChangeEvent();}
         }
 
         int _serverPort;
         public int ServerPort
         {
             get { return _serverPort; }
-            set { _serverPort = value; this._ns.FireChangeEvent(); }
+            set { _serverPort = value; if (this._ns != null) this._ns.FireChangeEvent(); }
         }
 
         string _userName;
         public string UserName
         {
             get { return _userName; }
-            set { _userName = value; this._ns.FireChangeEvent(); }
+            set { _userName = value; if (this._ns != null) this._ns.FireChangeEvent(); }
         }
 
         string _password;
         public string Password
         {
             get { return _password; }
-            set { _password = value; this._ns.FireChangeEvent(); }
+            set { _password = value; if (this._ns != null) this._ns.FireChangeEvent(); }
         }
 
         public override string ToString()
