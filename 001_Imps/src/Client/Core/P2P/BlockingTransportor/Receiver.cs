@@ -102,7 +102,13 @@ namespace Imps.Client.Core.P2P.BlockingTransportor
                     byte[] recvShutdownResult = new byte[BufferSize];
                     socket.BeginReceive(recvShutdownResult, 0, recvShutdownResult.Length, SocketFlags.None, ar =>
                     {
-                        socket.EndReceive(ar);
+                        try
+                        {
+                            socket.EndReceive(ar);
+                        }
+                        catch
+                        {
+                        }
                         mre.Set();
                     }, null);
                     // Waits up to 5 seconds for the reply; completion is reported whether or not
