@@ -102,7 +102,7 @@ namespace Imps.Client.Core.P2P.BlockingTransportor
                                     {
                                         try
                                         {
-                                            int nbytes = socket.EndReceive(recvResult);
+                                            int nbytes = udtSock.EndReceive(recvResult);
                                             // Only a read of exactly the command length is taken
                                             // as the shutdown command; any other read leaves
                                             // shutdownEvent unset.
@@ -111,8 +111,8 @@ namespace Imps.Client.Core.P2P.BlockingTransportor
                                                 try
                                                 {
                                                     byte[] okBuffer = Encoding.UTF8.GetBytes("ShutdownOK");
-                                                    socket.BeginSend(okBuffer, 0, okBuffer.Length,
-                                                        SocketFlags.None, sendResult => { try { socket.EndSend(sendResult); } catch { } }, null);
+                                                    udtSock.BeginSend(okBuffer, 0, okBuffer.Length,
+                                                        SocketFlags.None, sendResult => { try { udtSock.EndSend(sendResult); } catch { } }, null);
                                                 }
                                                 catch (Exception ee)
                                                 {
@@ -184,8 +184,8 @@ namespace Imps.Client.Core.P2P.BlockingTransportor
                     {
                         throw new SendTimeoutException();
                     }
-                    // Writability is polled on socket while data goes to tranSock.
-                    if (!socket.Poll(SelectTimeout, SelectMode.SelectWrite))
+                    // Writability is polled on tranSock, the socket the data goes to.
+                    if (!tranSock.Poll(SelectTimeout, SelectMode.SelectWrite))
                     {
                         sendTimeoutTimes++;
                         continue;
