@@ -177,7 +177,10 @@ namespace Imps.Client.Core.Password
         {
             // The name shows up in debuggers and logs to tell this worker apart from other pool
             // threads.
-            Thread.CurrentThread.Name = "[ModifyPassword]--[GetSysCfg]";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "[ModifyPassword]--[GetSysCfg]";
+            }
             PasswordData param = args as PasswordData;
             SysCfgEventArgs eCArgs = new SysCfgEventArgs();
 
@@ -307,7 +310,10 @@ namespace Imps.Client.Core.Password
         /// </summary>
         internal static void InnerGetCertPic(object args)
         {
-            Thread.CurrentThread.Name = "[ModifyPassword]--[GetCertPic]";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "[ModifyPassword]--[GetCertPic]";
+            }
             
             PasswordData param = args as PasswordData;
             CertPicEventArgs eCArgs = new CertPicEventArgs();
@@ -436,7 +442,10 @@ namespace Imps.Client.Core.Password
         /// </summary>
         internal static void InnerGetSmsCertCode(object args)
         {
-            Thread.CurrentThread.Name = "[ModifyPassword]--[Get SMS]";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "[ModifyPassword]--[Get SMS]";
+            }
             PasswordData param = args as PasswordData;
             CertSmsEventArgs eCArgs = new CertSmsEventArgs();
 
@@ -577,7 +586,10 @@ namespace Imps.Client.Core.Password
         /// </summary>
         internal static void InnerSubmit(object args)
         {
-            Thread.CurrentThread.Name = "[ModifyPassword]--[Submit]";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "[ModifyPassword]--[Submit]";
+            }
             
             PasswordData param = args as PasswordData;
             HttpAppEventArgs eCArgs = new HttpAppEventArgs();
