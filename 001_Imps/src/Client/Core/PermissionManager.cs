@@ -321,8 +321,7 @@ namespace Imps.Client.Core
             }
 
             XmlDocument doc = new XmlDocument();
-            // Unlike the global getter this path never reports success to op, and a parse
-            // exception is not caught here.
+            // Unlike the global getter, a parse exception is not caught here.
             doc.LoadXml(resp.Message.Body.Trim());
 
             XmlNode permNode = doc.DocumentElement.SelectSingleNode("permissions");
@@ -337,6 +336,8 @@ namespace Imps.Client.Core
             InnerLoadXmlNode(permNode);
 
             SaveLocalStorage();
+            if (op != null) op.FireSuccessedInUiThread(EventArgs.Empty);
+            User.TryCallReceiveMessageOnOp(op);
         }
 
         public bool AsyncGetAllContactPermission(string obj, AsyncBizOperation op)
