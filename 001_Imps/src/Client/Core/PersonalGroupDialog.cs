@@ -224,6 +224,10 @@ namespace Imps.Client.Core
         internal override void Close(bool bye)
         {
             base.Close(bye);
+            if (_group != null)
+            {
+                _group.MemberLoadStatusChanged -= Group_MemberLoadStatusChanged;
+            }
             // After closing, _group is null, so every member that reads the group will throw if it
             // is called.
             _group = null;
