@@ -46,6 +46,8 @@ namespace Imps.Client.Core
                   
                    
                 }
+                if ((_ownerContact is ChatFriend) || (_ownerContact is Stranger))
+                    return null;
                 return _ownerContact;
             }
         }
