@@ -117,7 +117,20 @@ namespace Imps.Client.Core
 						{
 							if(response.StatusCode == HttpStatusCode.OK)
 							{
-								newPortrait = Image.FromStream(response.GetResponseStream());
+								// The image keeps reading from its stream, so the body is copied into
+								// a memory stream that stays open with the image.
+								MemoryStream buffer = new MemoryStream();
+								using(Stream body = response.GetResponseStream())
+								{
+									byte[] chunk = new byte[4096];
+									int read;
+									while((read = body.Read(chunk, 0, chunk.Length)) > 0)
+									{
+										buffer.Write(chunk, 0, read);
+									}
+								}
+								buffer.Position = 0;
+								newPortrait = Image.FromStream(buffer);
 							}	
 							response.Close();
 						}
@@ -326,11 +339,12 @@ namespace Imps.Client.Core
 				return;
 			}
 
+			try
+			{
 			HttpWebRequest request = ConnectionFactory.CreateHttpWebRequest(
 				this._owner.Configuration.SystemSetting.PortraitSetting.UriUploadPortrait, _owner, true, true);
 			request.ContentType = "image/jpeg";
-			// Writing the body happens outside the try, so a failure here escapes the worker
-			// without an error being raised.
+			// Writing the body happens inside the try, so a failure here is reported as an error.
 			using(Stream writer = request.GetRequestStream())
 			{
 				// GetBuffer may be longer than the data, so only stream.Length bytes are written.
@@ -339,8 +353,6 @@ namespace Imps.Client.Core
 			}
 			stream.Dispose();
 			
-			try
-			{
 				using(HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 				{
 					StreamReader reader;
