@@ -96,9 +96,9 @@ namespace Imps.Client.Core
 
 		public override int GetHashCode()
 		{
-			// Throws when the original is null, e.g. a ProposedData<string> loaded from a null
+			// A null original hashes as zero, e.g. a ProposedData<string> loaded from a null
 			// string.
-			int hash = this._original.GetHashCode();
+			int hash = (this._original != null) ? this._original.GetHashCode() : 0;
 			if (this._proposed != null)
 				hash = hash & this._proposed.GetHashCode();
 
