@@ -92,9 +92,10 @@ namespace Imps.Client.Core
         }
         internal static void InnerGetSysCfg(object args)
         {
-            // Renames a pool thread that is reused later, so the name stays on it after this work
-            // item ends.
-            Thread.CurrentThread.Name = "[Provsion]--[GetSysCfg]";
+            // Names a pool thread only while it has no name yet; a pool thread is reused later, so
+            // the name stays on it after this work item ends.
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "[Provsion]--[GetSysCfg]";
 
             // A null or wrong-typed argument is not an error: the event is still raised, with an
             // empty result.
@@ -221,7 +222,8 @@ namespace Imps.Client.Core
         }
         internal static void InnerSubscribe(object data)
         {
-            Thread.CurrentThread.Name = "[Provsion]--[Subscribe]";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "[Provsion]--[Subscribe]";
 
             ProvsionData pd = data as ProvsionData;
             var result = new SubscribeEventArgs();
@@ -383,7 +385,8 @@ namespace Imps.Client.Core
         }
         internal static void InnerGetCertPic(object args)
         {
-            Thread.CurrentThread.Name = "[Provsion]--[GetCertPic]";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "[Provsion]--[GetCertPic]";
 
             ProvsionData pd = args as ProvsionData;
             var result = new CertPicEventArgs();
@@ -500,7 +503,8 @@ namespace Imps.Client.Core
         }
         internal static void InnerGetSmsCertCode(object args)
         {
-            Thread.CurrentThread.Name = "[Provsion]--[Get SMS]";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "[Provsion]--[Get SMS]";
 
             ProvsionData pd = args as ProvsionData;
             var result = new CertSmsEventArgs();
@@ -631,7 +635,8 @@ namespace Imps.Client.Core
         }
         internal static void InnerSetProfile(object args)
         {
-            Thread.CurrentThread.Name = "[Provsion]--[SetProfile]";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "[Provsion]--[SetProfile]";
 
             ProvsionData pd = args as ProvsionData;
             var result = new HttpAppEventArgs(); 
@@ -753,7 +758,8 @@ namespace Imps.Client.Core
         }
         internal static void InnerGetFeeInformation(object args)
         {
-            Thread.CurrentThread.Name = "[Provsion]--[GetFeeInformation]";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "[Provsion]--[GetFeeInformation]";
 
             ProvsionData pd = args as ProvsionData;
             var result = new FeeInfoEventArgs();
@@ -880,7 +886,8 @@ namespace Imps.Client.Core
         }
         internal static void InnerGetAgreement(object args)
         {
-            Thread.CurrentThread.Name = "[Provsion]--[GetAgreement]";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "[Provsion]--[GetAgreement]";
 
             ProvsionData pd = args as ProvsionData;
             var result = new AgreementEventArgs();
