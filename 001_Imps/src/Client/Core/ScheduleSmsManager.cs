@@ -615,7 +615,7 @@ namespace Imps.Client.Core
                         }
                         // Takes at most one page per request; if PageSize is zero or less the
                         // check passes after the first id, giving one message per batch.
-                        if (ids.Count >= _scheduleSmsList.PageSize)
+                        if (ids.Count >= Math.Max(_scheduleSmsList.PageSize, 1))
                         {
                             break;
                         }
