@@ -428,6 +428,8 @@ namespace Imps.Client.Core
         {
             foreach (XmlNode node in xmlNode.ChildNodes)
             {
+                if (node.Attributes == null)
+                    continue;
                 XmlAttribute keyAttr = node.Attributes["key"];
                 XmlAttribute valueAttr = node.Attributes["value"];
 
@@ -544,7 +546,7 @@ namespace Imps.Client.Core
             //portrait
             sb.Append(string.Format("<get-portrait>{0}</get-portrait>", this.PortraitSetting.UriDownloadPortrait));
             sb.Append(string.Format("<set-portrait>{0}</set-portrait>", this.PortraitSetting.UriSetPortrait));
-            sb.Append(string.Format("<del-portrait>del-portrait-value</del-portrait>", this.PortraitSetting.UriDelPortrait));
+            sb.Append(string.Format("<del-portrait>{0}</del-portrait>", this.PortraitSetting.UriDelPortrait));
             //file-share
             sb.Append(string.Format("<upload-share-content>{0}</upload-share-content>", this.FileShareSetting.BlockUploadUri));
             sb.Append(string.Format("<relay-upload-share-content>{0}</relay-upload-share-content>", this.FileShareSetting.RelayUploadUri));
