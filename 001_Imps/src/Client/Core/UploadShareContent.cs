@@ -114,6 +114,7 @@ namespace Imps.Client.Core
             {
                 this.waitInviteEvent.Set();
                 this.waitInviteEvent.Close();
+                this.waitInviteEvent = null;
             }
         }
         /// <summary>
@@ -220,18 +221,17 @@ namespace Imps.Client.Core
         }
 
         /// <summary>
-        /// A 420 reply means the peer does not support share content. Any status other than 200,
-        /// including 420, also reaches the final else and starts block mode.
+        /// A 420 reply means the peer does not support share content, and the transfer is cancelled.
+        /// Any status other than 200 and 420 reaches the final else and starts block mode.
         /// </summary>
         void asyncSendOptions_req_FinalResponseReceived(object sender, SipResponseReceivedEventArgs e)
         {
             if (e.Response.Message.StatusCode == 420)
             {
-                this.SendFileBlockMode();
                 this.CancelShareContent();
                 BizOperation.FireImpsErrorInUiThread(new ImpsErrorEventArgs(StringTable.Conversation.MsgNotSupportShareContent));
             }
-            if (e.Response.Message.StatusCode == 200)
+            else if (e.Response.Message.StatusCode == 200)
             {
 
                 // A body that cannot be parsed fails the transfer instead of falling back to
