@@ -2346,6 +2346,7 @@ namespace Imps.Client.Core
 			catch (Exception ex)
 			{
 				ClientLogger.WriteException("SSI Credential 获取失败", ex);
+				throw;
 			}
 		}
 
