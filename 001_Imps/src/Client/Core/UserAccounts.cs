@@ -162,20 +162,20 @@ namespace Imps.Client.Core
         }
 
         /// <summary>
-        /// The account is written first and only then cleared on failure, so the stored element
-        /// keeps the password and auto-login state from before the clear. LatestId is also set, so
+        /// The account is cleared on failure before it is written, so the stored element drops
+        /// the password and auto-login state. LatestId is also set, so
         /// SaveToLocal always has _modified true and saves.
         /// </summary>
         public static void TrySaveLastestAccount(bool success)
         {
             if (_lastestAccount != null)
             {
-                AddUpdateAccountElement(_lastestAccount);
                 if (!success)
                 {
                     _lastestAccount.AutoLogin = false;
                     _lastestAccount.Password = string.Empty;
                 }
+                AddUpdateAccountElement(_lastestAccount);
                 LatestId = _lastestAccount.Id ;
                 SaveToLocal();
             }
@@ -365,6 +365,8 @@ namespace Imps.Client.Core
 
             XmlAttribute at = elem.Attributes[AN_Password];
             if (at == null)
+                at = elem.Attributes[AN_EncryptPassword];
+            if (at == null)
                 return false;
 
             // An empty password attribute counts as nothing to erase, so false is returned and no
@@ -373,6 +375,7 @@ namespace Imps.Client.Core
                 return false;
 
             elem.Attributes.Remove(at);
+            elem.RemoveAttribute(AN_EncryptPassword);
             _modified = true;
 
             return true;
