@@ -64,7 +64,7 @@ namespace Imps.Client.Core
 
 		public static explicit operator UserSetData<T>( T value )
 		{
-			return new UserSetData<T>( value );
+			return new UserSetData<T>( value, value );
 		}
 
 		public static implicit operator T( UserSetData<T> value )
@@ -90,8 +90,8 @@ namespace Imps.Client.Core
 
 		public override int GetHashCode()
 		{
-			// Throws when the contact-set value is null.
-			int hash = _contactSet.GetHashCode();
+			// A null contact-set value hashes as zero.
+			int hash = _contactSet != null ? _contactSet.GetHashCode() : 0;
 			if ( this._data != null )
 				hash = hash & this._data.GetHashCode();
 
