@@ -221,8 +221,8 @@ namespace Imps.Client
         {
             _resourceManager = CreateResourceManager();
             _ourAssembly = Assembly.GetExecutingAssembly();
-            // The culture is always reset to zh-CN here, so the Culture setter changes only the
-            // thread UI culture, not the culture used for lookups.
+            // The culture starts as zh-CN here; the Culture setter then applies the chosen
+            // culture for lookups.
             _impsCulture = new CultureInfo("zh-CN");
             _localeDirs = GetLocaleDirs();
         }
@@ -252,9 +252,9 @@ namespace Imps.Client
             if (image.RawFormat == ImageFormat.Wmf || image.RawFormat == ImageFormat.Emf)
             {
                 image.Dispose();
+                image = null;
             }
-            // For WMF and EMF the image is disposed but still returned, so callers get a disposed
-            // object for those formats.
+            // For WMF and EMF the image is disposed and null is returned for those formats.
             return image;
         }
         public static Image LoadImage(string fileName)
@@ -262,11 +262,19 @@ namespace Imps.Client
             Image image;
             try
             {
-                // FileShare.Read lets other readers open the file at the same time; the stream is
-                // closed after decoding.
+                // FileShare.Read lets other readers open the file at the same time; the file
+                // stream is closed after its bytes are copied to memory.
                 using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    image = LoadImage(fileStream);
+                    MemoryStream memoryStream = new MemoryStream();
+                    byte[] buffer = new byte[4096];
+                    int count;
+                    while ((count = fileStream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        memoryStream.Write(buffer, 0, count);
+                    }
+                    memoryStream.Position = 0;
+                    image = LoadImage(memoryStream);
                 }
             }
             catch
@@ -285,6 +293,8 @@ namespace Imps.Client
             {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = value;
                 Initialize();
+                _impsCulture = value;
+                _localeDirs = GetLocaleDirs();
             }
         }
         public static string ResourcesDir
