@@ -143,8 +143,8 @@ namespace Imps.Client.Pc
                     if (storeMode.FirstChild is XmlText) {
                         storeMode.RemoveChild(storeMode.FirstChild);
                     }
-                    // The finally block still runs and replaces this null with the requested node.
-                    return rootConfig;
+                    // The requested node is built here, as a value returned from try is set before finally runs.
+                    return string.IsNullOrEmpty(xpath) ? (XmlNode)xml : XmlHelper.MakeSureChildPathExists(xml, xpath);
                 }
                 // Any store mode other than "1" throws away the root's content, so the caller
                 // starts from an empty tree.
