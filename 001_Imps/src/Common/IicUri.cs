@@ -346,6 +346,10 @@ namespace Imps.Common
             // Empty pieces are dropped, so ";;" adds no options. Only the address part before the
             // first ';' is lowercased.
             string[] parts = uriString.Split(new char[] { DelimiterOptions }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+            {
+                return;
+            }
 
             tryParseUriPart(parts[0].ToLower());
 
@@ -361,9 +365,8 @@ namespace Imps.Common
             int p = item.IndexOf('=');
             if (p < 0)
             {
-                // A repeated option name makes Dictionary.Add throw, and that throw is not caught
-                // here.
-                Options.Add(item, string.Empty);
+                // A repeated option name keeps the last value given for it.
+                Options[item] = string.Empty;
                 return;
             }
 
@@ -376,7 +379,7 @@ namespace Imps.Common
                 name = PrefixPool;
             }
 
-            Options.Add(name, value);
+            Options[name] = value;
         }
 
         private void tryParseUriPart(string uriString)
