@@ -102,8 +102,8 @@ namespace SolleRel.TalraTor
             // Turns off cross-thread checks for every WinForms control in the process, so client
             // events raised on worker threads can reach controls without marshalling.
             Control.CheckForIllegalCrossThreadCalls = false;
-            // Any failure during setup is swallowed, so the object can be built with null
-            // managers; callers must not assume the accounts manager or current user exists.
+            // Any failure during setup is logged and passed on to the caller, so no object is
+            // built with null managers.
             try {
                 HandleExceptions();
                 InitUiComponents();
@@ -111,7 +111,9 @@ namespace SolleRel.TalraTor
                 // the timer first, so running it by hand once is harmless.
                 DoAfterLoaded(this, null);
             }
-            catch (Exception) {
+            catch (Exception ex) {
+                ClientLogger.WriteException(ex);
+                throw;
             }
         }
 
