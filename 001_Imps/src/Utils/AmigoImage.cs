@@ -145,6 +145,14 @@ namespace Imps.Utils
         {
             _currentCycleCount = 0;
             _frameCount = 0;
+            for (int j = 0; j < _nodes.Count; j++)
+            {
+                if (_nodes[j] != _currentImage)
+                {
+                    _nodes[j].Dispose();
+                }
+            }
+            _nodes.Clear();
 
             if (image == null)
             {
@@ -182,14 +190,14 @@ namespace Imps.Utils
 
         #region constructor
 
-        public AmigoImage(Image image) : this(image, 0)
+        public AmigoImage(Image image) : this(image, 0, true)
         { _isSpeedFirst = true;}
 
         public AmigoImage(Image image, bool bIsSpeedFirst) : this(image, 0, bIsSpeedFirst)
         { }
 
         public AmigoImage(Image image, int circles)
-            : this(image, circles, null)
+            : this(image, circles, null, true)
         { _isSpeedFirst = true;}
         public AmigoImage(Image image, int circles,
                     bool bIsSpeedFirst)
@@ -453,10 +461,10 @@ namespace Imps.Utils
                 {
                     FrameDimension dimension = new FrameDimension(_image.FrameDimensionsList[0]);
                     _frameCount = _image.GetFrameCount(dimension);
-                    if (_frameCount > 1)
+                    if (_frameCount > 1 && _nodes.Count == 0)
                     {
-                        // Frames are appended on every read in this mode, so repeated reads grow
-                        // the list with duplicates.
+                        // Frames are built on the first read in this mode and reused by later
+                        // reads.
                         _frameFrequency = _image.PropertyItems[0].Value.GetLength(0) / FrameCount;
                         _time = _image.PropertyItems[0].Value;
                         for (int i = 0; i < _frameCount; i++)
