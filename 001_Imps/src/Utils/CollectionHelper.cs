@@ -88,6 +88,11 @@ namespace Imps.Utils
                             // j advances while c stays.
                             rr.ToAdd.Add(kn, n.Value);
                             j++;
+                            if (j == colNew.Length)
+                            {
+                                // The new array is exhausted with c still unmatched, so c is deleted.
+                                rr.ToDelete.Add(c);
+                            }
                             continue;
                         }
                     }
