@@ -60,7 +60,7 @@ namespace Imps.Utils
 			{
 				path = path.Replace(oVar, dicReplaceVars[oVar].ToString());
 			}
-			return path.Replace("\\\\", "\\");
+			return path.StartsWith("\\\\") ? "\\" + path.Substring(1).Replace("\\\\", "\\") : path.Replace("\\\\", "\\");
         }
         
         public const string ConfigPatternAppBaseDir = "AppBase";
