@@ -19,7 +19,16 @@ namespace LornelixPlus
 			WebResponse r=connection.GetResponse();
 			Stream s=r.GetResponseStream();
 			byte[] data=new byte[1024];
-			int i=s.Read(data,0,1024);
+			int i;
+			try
+			{
+				i=s.Read(data,0,1024);
+			}
+			finally
+			{
+				s.Close();
+				r.Close();
+			}
 			// Decoded with the system default code page, so the page must use that encoding.
 			string re=System.Text.Encoding.Default.GetString(data,0,i);
 			int j=re.IndexOf("[");
