@@ -99,13 +99,13 @@ namespace Imps.Client.CommLayer.HTSipConnection
             }
 
             IPAddress proxyIP;
-            // A proxy given as a name is resolved, and only the first address returned is used.
+            // A proxy given as a name is resolved, and its first IPv4 address is used if it has one.
             if (!IPAddress.TryParse(proxyHost, out proxyIP))
             {
                 IPAddress[] rel = Dns.GetHostEntry(proxyHost).AddressList;
                 if (rel != null && rel.Length > 0)
                 {
-                    proxyIP = rel[0];
+                    proxyIP = Array.Find(rel, delegate(IPAddress a) { return a.AddressFamily == AddressFamily.InterNetwork; }) ?? rel[0];
                 }
             }
 
