@@ -241,6 +241,8 @@ namespace Imps.Client.Core
                                     // connection error, 520 is used, which falls to the retry
                                     // branch.
                                     int wsr = webErrorResponse == null ? 520 : (int)webErrorResponse.StatusCode;
+                                    if (webErrorResponse != null)
+                                        webErrorResponse.Close();
                                     if (wsr > 299)
                                     {
                                         switch (wsr)
