@@ -42,7 +42,10 @@ namespace Imps.Client.CommLayer.NetworkDetect
 
         private void StartDetect(object state)
         {
-            Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.IPDetectAction";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.IPDetectAction";
+            }
             List<DetectResult> details = new List<DetectResult>();
 
             try

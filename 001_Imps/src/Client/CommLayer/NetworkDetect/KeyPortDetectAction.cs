@@ -37,7 +37,10 @@ namespace Imps.Client.CommLayer.NetworkDetect
 
         private void StartDetect(object state)
         {
-            Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.KeyPortDetectAction";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "Imps.Client.Pc.NetworkDetect.KeyPortDetectAction";
+            }
             List<DetectResult> detail = new List<DetectResult>();
             // The detail list is empty here, so listeners receive a passing result with nothing to
             // display.
