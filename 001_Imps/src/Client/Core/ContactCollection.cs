@@ -119,25 +119,28 @@ namespace Imps.Client.Core
         }
 
         /// <summary>
-        /// Unlike Add and Remove, Clear does not take SyncRoot.
+        /// Like Add and Remove, Clear takes SyncRoot.
         /// </summary>
         public void Clear()
         {
-            // Handlers are detached before the list is emptied, so cleared contacts stop raising
-            // events through this collection.
-            foreach (Contact item in _col)
+            lock (this.SyncRoot)
             {
-                InnerRemoveContact(item);
-            }
-            _col.Clear();
-            if (_ownedGroup != null)
-            {
-                _ownedGroup.InnerContactCountChanged();
-            }
+                // Handlers are detached before the list is emptied, so cleared contacts stop raising
+                // events through this collection.
+                foreach (Contact item in _col)
+                {
+                    InnerRemoveContact(item);
+                }
+                _col.Clear();
+                if (_ownedGroup != null)
+                {
+                    _ownedGroup.InnerContactCountChanged();
+                }
 
-            this._contactDicMsisdn.Clear();
-            this._contactDicImpsSip.Clear();
-            this.ContactDicGalrotroMessengerId.Clear();
+                this._contactDicMsisdn.Clear();
+                this._contactDicImpsSip.Clear();
+                this.ContactDicGalrotroMessengerId.Clear();
+            }
         }
 
         public bool Contains(Contact item)
