@@ -126,9 +126,8 @@ namespace Imps.Client.Core
                 }
                 else
                 {
-                    // Sound paths come back as InnerXml rather than InnerText, so any markup or
-                    // entities inside the element are kept as written.
-                    InnerSetPropertyValue(node.Name, new ProposedData<string>(node.InnerXml));
+                    // Sound paths are written in CDATA and come back as InnerText.
+                    InnerSetPropertyValue(node.Name, new ProposedData<string>(node.InnerText));
                 }
             }
         }
@@ -156,22 +155,22 @@ namespace Imps.Client.Core
             // explicit empty value.
             if (!Equals(OnlineNotify.Value, _onlineWavePath))
             {
-                rtn += string.Format(@"<SoundOnlineNotify>{0}</SoundOnlineNotify>", OnlineNotify);
+                rtn += string.Format(@"<SoundOnlineNotify><![CDATA[{0}]]></SoundOnlineNotify>", OnlineNotify);
             }
 
             if (!Equals(MsgNotify.Value, _newMsgWavePath))
             {
-                rtn += string.Format(@"<SoundMsgNotify>{0}</SoundMsgNotify>", MsgNotify);
+                rtn += string.Format(@"<SoundMsgNotify><![CDATA[{0}]]></SoundMsgNotify>", MsgNotify);
             }
 
             if (!Equals(SysNotify.Value, _sysWavePath))
             {
-                rtn += string.Format(@"<SoundSysNotify>{0}</SoundSysNotify>", SysNotify);
+                rtn += string.Format(@"<SoundSysNotify><![CDATA[{0}]]></SoundSysNotify>", SysNotify);
             }
 
             if (!Equals(NudgeNotify.Value, _ludgeWavePath))
             {
-                rtn += string.Format(@"<SoundLudgeNotify>{0}</SoundLudgeNotify>", NudgeNotify);
+                rtn += string.Format(@"<SoundLudgeNotify><![CDATA[{0}]]></SoundLudgeNotify>", NudgeNotify);
             }
             rtn += "</SoundSetting>";
             return rtn;
