@@ -1269,7 +1269,12 @@ namespace Imps.Client.Core{
                     {
                         // Any status other than OK leaves the image null, so the current portrait
                         // stays.
-                        img = Image.FromStream(myHttpWebResponse.GetResponseStream());
+                        // The image keeps reading from its stream, so the body is copied into a
+                        // memory stream that stays open with the image.
+                        MemoryStream buffer = new MemoryStream();
+                        myHttpWebResponse.GetResponseStream().CopyTo(buffer);
+                        buffer.Position = 0;
+                        img = Image.FromStream(buffer);
                     }
                     myHttpWebResponse.Close();
                 }
