@@ -64,7 +64,16 @@ namespace LornelixPlus
 			byte[] data=new byte[1024];
 			// A single Read of at most 1024 bytes, so the brackets must fall in the first chunk
 			// returned.
-			int i=s.Read(data,0,1024);
+			int i;
+			try
+			{
+				i=s.Read(data,0,1024);
+			}
+			finally
+			{
+				s.Close();
+				r.Close();
+			}
 			string re=System.Text.Encoding.Default.GetString(data,0,i);
 			// Assumes the page holds the address between the first '[' and ']'; without them
 			// Substring throws.
