@@ -94,9 +94,8 @@ namespace Imps.Base.Sipc
             string[] parts = value.Substring(p + 1).Split(',');
             foreach (string part in parts)
             {
-                // Splitting on '=' keeps only the text before a second '=', so values containing
-                // '=' are cut short.
-                string[] elements = part.Trim().Split('=');
+                // Splitting at the first '=' only, so values containing '=' stay whole.
+                string[] elements = part.Trim().Split(new char[] { '=' }, 2);
                 if (elements.Length <= 1)
                 {
                     continue;
