@@ -93,8 +93,11 @@ namespace Tests
 		{
 			// The web stand-in answers the page's URL through the proxy setting with the caller's address.
 			using (new WebStand()) {
-				Assert.Equal("127.0.0.1", MonitorIP.GetIPAddr());
-				Assert.Equal("127.0.0.1", ControlPC.GetIPAddr());
+				// Three lookups in a row: each must give back its connection.
+				for (int i = 0; i < 3; i++) {
+					Assert.Equal("127.0.0.1", MonitorIP.GetIPAddr());
+					Assert.Equal("127.0.0.1", ControlPC.GetIPAddr());
+				}
 			}
 		}
 	}

@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Imps.Base.Sipc;
 using Imps.Client.Core;
+using Imps.Common;
 using Xunit;
 
 namespace Tests
@@ -81,6 +82,21 @@ namespace Tests
 			Assert.Equal("R", s.Method);
 			Assert.Equal("4F2A9C", s.WWWAuthenticate.Nonce);
 			Assert.Equal("", s.Body);
+		}
+
+		[Fact]
+		public void AuthenticationValuesKeepAnEqualsSign()
+		{
+			// A base64 nonce ends in '='; the digest needs it whole.
+			Assert.Equal("QUJD==", new SipcWWWAuthenticateHeader("Digest algorithm=\"SHA1-sess\",nonce=\"QUJD==\"").Nonce);
+			Assert.Equal("QUJD==", new SipcAuthorizationHeader("Digest response=\"9F3C\",cnonce=\"QUJD==\"").CNonce);
+		}
+
+		[Fact]
+		public void AddressWithRepeatedOrOnlyOptionDelimitersIsBuilt()
+		{
+			Assert.Equal("2", new IicUri("sip:900002@" + Domain + ";p=1;p=2").Options["p"]);
+			Assert.Equal(IicUriType.Unknown, new IicUri(";;").Type);
 		}
 
 		[Fact]
