@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-	// The SIP-C layer (001_Imps/src/Base/Sipc) with messages built as User.InnerCreateSipcRequest,
+	// The SIP-C layer (Imps/src/Base/Sipc) with messages built as User.InnerCreateSipcRequest,
 	// User.CreateSipResponse and LoginActions.SipcAuth build them, and the REGISTER digest.
 	public class SipcTests
 	{

@@ -1,4 +1,4 @@
-// Example host of 003_LornelixPlus: runs each of its jobs once.
+// Example host of LornelixPlus: runs each of its jobs once.
 // Before running: the web stand-in on port 8990 (the proxy in App.config) and the cmd.exe stand-in
 // on the PATH; see README.md.
 using System;

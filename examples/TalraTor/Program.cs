@@ -1,4 +1,4 @@
-// Example host of the TalraTor SDK (001_Imps): logs in, prints the address book and the personal
+// Example host of the TalraTor SDK (Imps): logs in, prints the address book and the personal
 // groups, sends an IM and an SMS, prints what it receives for a while, then logs out.
 // Before running: the IM service stand-in on port 8090 (the Navigator of Client.config); see README.md.
 // Usage: mono TalraTorExample.exe ID PASSWORD [IM-TO [SMS-TO [SECONDS]]]

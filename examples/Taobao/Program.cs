@@ -1,4 +1,4 @@
-// Example host of 002_Api: stores the shop account in the settings (the configs table of the 2.x
+// Example host of Api: stores the shop account in the settings (the configs table of the 2.x
 // database that Conf reads), then lists, reads and delivers orders through Taobao.
 // Before running: the web stand-in on port 8990 (the proxy in App.config); see README.md.
 using System;

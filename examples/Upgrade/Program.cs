@@ -1,4 +1,4 @@
-// Example host of 004_Upgrade: lays out the databases that an install finds, then checks and
+// Example host of Upgrade: lays out the databases that an install finds, then checks and
 // upgrades them as the program does when it starts.
 //   mono UpgradeExample.exe 1x   a 1.x database with rows, and the default 2.x database of the new install
 //   mono UpgradeExample.exe 20   a 2.0 database without the version file

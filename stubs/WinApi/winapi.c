@@ -1,10 +1,10 @@
 /*
- * Stand-in for the Windows calls of 003_LornelixPlus's ControlPC: user32 (LockWorkStation,
+ * Stand-in for the Windows calls of LornelixPlus's ControlPC: user32 (LockWorkStation,
  * ExitWindowsEx), advapi32 (OpenProcessToken, LookupPrivilegeValue, AdjustTokenPrivileges) and
  * kernel32 (GetCurrentProcess). Mono reaches it through the dllmap in LornelixPlus.dll.config.
  * It records what it was asked, one line per call, and does not act on this machine: lines go to
  * the file named by WINAPI_STUB_LOG (appended), or to stderr when that is unset.
- * Built by 003_LornelixPlus/LornelixPlus.csproj: gcc -shared -fPIC -o libwinapi.so winapi.c
+ * Built by LornelixPlus/LornelixPlus.csproj: gcc -shared -fPIC -o libwinapi.so winapi.c
  */
 #include <stdio.h>
 #include <stdlib.h>
