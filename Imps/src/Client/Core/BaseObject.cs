@@ -401,7 +401,6 @@ namespace Imps.Client.Core
             lock (SyncRoot)
             {
                 _data.Clear();
-                _syncRoot = _data;
                 _modified = false;
             }
         }
