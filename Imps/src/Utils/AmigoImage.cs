@@ -191,14 +191,14 @@ namespace Imps.Utils
         #region constructor
 
         public AmigoImage(Image image) : this(image, 0, true)
-        { _isSpeedFirst = true;}
+        { }
 
         public AmigoImage(Image image, bool bIsSpeedFirst) : this(image, 0, bIsSpeedFirst)
         { }
 
         public AmigoImage(Image image, int circles)
             : this(image, circles, null, true)
-        { _isSpeedFirst = true;}
+        { }
         public AmigoImage(Image image, int circles,
                     bool bIsSpeedFirst)
             : this(image, circles, null, bIsSpeedFirst)
