@@ -125,7 +125,7 @@ namespace SolleRel.TalraTor.Account
 
         /// <summary>
         /// Returns true when the operation may go ahead. Cancel reasons are reported and stop it;
-        /// cancel questions are answered "continue" to every delegate, yet this path still returns
+        /// cancel questions are answered "really cancelled" to every delegate, and this path returns
         /// false. A force call invokes every delegate with false and proceeds.
         /// </summary>
         private bool InnerContinueAfterImpsCancel(ImpsCancelEventArgs e, bool force)
@@ -182,12 +182,12 @@ namespace SolleRel.TalraTor.Account
                                     }
                                     sb.Append(question);
                                 }
-                                bool continueOperation = true;
+                                bool realCancelled = true;
                                 foreach (ImpsCancelOperationDelegate del2 in e.CancelOperations)
                                 {
-                                    del2.Invoke(continueOperation);
+                                    del2.Invoke(realCancelled);
                                 }
-                                if (!continueOperation)
+                                if (!realCancelled)
                                 {
                                     return true;
                                 }
