@@ -267,12 +267,7 @@ namespace Imps.Client
                 using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     MemoryStream memoryStream = new MemoryStream();
-                    byte[] buffer = new byte[4096];
-                    int count;
-                    while ((count = fileStream.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        memoryStream.Write(buffer, 0, count);
-                    }
+                    fileStream.CopyTo(memoryStream);
                     memoryStream.Position = 0;
                     image = LoadImage(memoryStream);
                 }

@@ -122,12 +122,7 @@ namespace Imps.Client.Core
 								MemoryStream buffer = new MemoryStream();
 								using(Stream body = response.GetResponseStream())
 								{
-									byte[] chunk = new byte[4096];
-									int read;
-									while((read = body.Read(chunk, 0, chunk.Length)) > 0)
-									{
-										buffer.Write(chunk, 0, read);
-									}
+									body.CopyTo(buffer);
 								}
 								buffer.Position = 0;
 								newPortrait = Image.FromStream(buffer);
