@@ -100,6 +100,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TelAddressDropsARegionCodeOfAnyLength()
+		{
+			Assert.Equal("61234567", IicUri.CreateTelUri("61234567", 852).MobileNo);
+		}
+
+		[Fact]
+		public void FromHeaderGivesItsEpidAndKeepsTheUriWhole()
+		{
+			SipcFromHeader from = new SipcFromHeader("sip:900001@" + Domain + ";p=1", "ab12");
+			Assert.Equal("ab12", from.Epid);
+			Assert.Equal("sip:900001@" + Domain + ";p=1;epid=ab12", from.Value);
+			Assert.Equal("", new SipcFromHeader("sip:900001@" + Domain + ";p=1").Epid);
+		}
+
+		[Fact]
+		public void PresenceIconsAreBuiltOnFirstUse()
+		{
+			Assert.NotNull(Imps.Client.Resource.ImpsPresenceIconsEx.Instance);
+		}
+
+		[Fact]
 		public void SeveralMessagesAndAPartialOneInOneReadComeOutWhole()
 		{
 			byte[] m1 = Register(1, "<args />").ToBinary();

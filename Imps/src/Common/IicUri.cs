@@ -504,10 +504,12 @@ namespace Imps.Common
                             }
                             else
                             {
+                                int regionEnd = mobileOrRegion.IndexOf(RegionCodeEnd);
                                 mobileOrRegion = mobileOrRegion.Replace(" ", string.Empty);
                                 // A "+86" number keeps its prefix and stays plain Tel unless the
-                                // domain is galrotro. Any other region drops the first three
-                                // characters, e.g. "+8521234567" gives "51234567".
+                                // domain is galrotro. Any other region drops its code up to
+                                // RegionCodeEnd, e.g. "+852 61234567" gives "61234567"; without
+                                // it, the first three characters go.
                                 if (mobileOrRegion.StartsWith(ChinaRegionCode))
                                 {
                                     _mobileNo = mobileOrRegion;
@@ -518,7 +520,7 @@ namespace Imps.Common
                                 }
                                 else
                                 {
-                                    _mobileNo = mobileOrRegion.Substring(ChinaRegionCode.Length);
+                                    _mobileNo = mobileOrRegion.Substring(regionEnd > 0 ? regionEnd : ChinaRegionCode.Length);
                                     _type = IicUriType.ImpsContactTel;
                                 }
                             }

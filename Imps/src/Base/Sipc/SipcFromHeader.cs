@@ -17,9 +17,10 @@ namespace Imps.Base.Sipc
 		{
 			get
 			{
-				// A missing epid parameter yields an empty string, never null, so callers need no
+				// The value keeps its parameters (see Parse), so epid is split out of it here. A
+				// missing epid parameter yields an empty string, never null, so callers need no
 				// null check.
-				SipcParameter epidParam = this[EpidParamName];
+				SipcParameter epidParam = new SipcHeader(Name, Value)[EpidParamName];
 				if (epidParam != null)
 				{
 					return epidParam.Value;
@@ -55,7 +56,8 @@ namespace Imps.Base.Sipc
 		/// <param name="value"></param>
 		public override void Parse(string value)
 		{
-			// Only the raw text is stored here; nothing is split out of it in this class.
+			// The raw text is stored whole, since callers compare it with contact uris that carry
+			// their own parameters; Epid splits its parameter out when read.
 			Value = value;
 		}
 	}

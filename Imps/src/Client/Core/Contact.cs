@@ -1012,9 +1012,7 @@ namespace Imps.Client.Core
             }
             if (PersonalInfo.BirthDate.HasUserSetData)
             {
-                // ToShortDateString formats with the current culture, so the written date text
-                // depends on the machine's locale.
-                writer.WriteAttributeString("birth-date", PersonalInfo.BirthDate.UserSetData.OriginalValue.ToShortDateString());
+                writer.WriteAttributeString("birth-date", PersonalInfo.BirthDate.UserSetData.OriginalValue.ToString("yyyy-MM-dd"));
             }
             if (PersonalInfo.IsBirthdayValid.HasUserSetData)
             {

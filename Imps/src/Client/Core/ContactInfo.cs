@@ -581,7 +581,7 @@ namespace Imps.Client.Core
 
 							if (this.BirthDate.HasProposedValue)
 							{
-								writer.WriteAttributeString("birth-date", this.BirthDate.UserSetData.ProposedValue.ToString());
+								writer.WriteAttributeString("birth-date", this.BirthDate.UserSetData.ProposedValue.ToString("yyyy-MM-dd"));
 							}
 							if (this.BloodType.HasProposedValue)
 							{
@@ -666,7 +666,7 @@ namespace Imps.Client.Core
 
 							if (this.BirthDate.HasProposedValue)
 							{
-								writer.WriteAttributeString("birth-date", this.BirthDate.UserSetData.ProposedValue.ToString());
+								writer.WriteAttributeString("birth-date", this.BirthDate.UserSetData.ProposedValue.ToString("yyyy-MM-dd"));
 							}
 							if (this.BloodType.HasProposedValue)
 							{

@@ -117,9 +117,7 @@ namespace Imps.Client.Core
             // Enum-valued fields such as gender, lunar animal, horoscope and blood type go out as
             // their integer values, not their names.
             writer.WriteAttributeString("gender", ((int)this.PersonalInfo.Gender).ToString());
-            // ToShortDateString follows the current culture, so the birth-date text depends on the
-            // machine's regional settings.
-            writer.WriteAttributeString("birth-date", this.PersonalInfo.BirthDate.ContactSetData.ToShortDateString());
+            writer.WriteAttributeString("birth-date", this.PersonalInfo.BirthDate.ContactSetData.ToString("yyyy-MM-dd"));
             // Birthday-valid is written only when true; a reader must treat the missing attribute
             // as false.
             if (this.PersonalInfo.IsBirthdayValid.ContactSetData)

@@ -264,9 +264,7 @@ namespace Imps.Client.Core
             }
             // set list version
             string version = XmlHelper.ReadXmlAttributeString(listNode, "version");
-            // The message node is looked up under the document element, alongside the list node,
-            // not inside it.
-            XmlNode smsNode = doc.DocumentElement.SelectSingleNode("schedule-sms");
+            XmlNode smsNode = listNode.SelectSingleNode("schedule-sms");
             if (smsNode == null)
             {
                 return;

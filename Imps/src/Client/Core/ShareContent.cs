@@ -291,7 +291,6 @@ namespace Imps.Client.Core
         {
             try
             {
-                IsFailed = true;
                 RaiseShareContentFailed(string.Empty);
             }
             catch (Exception ex)

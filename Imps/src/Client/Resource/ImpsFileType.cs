@@ -20,6 +20,8 @@ namespace Imps.Client.Resource
 
 		[DllImport("shell32.dll", CharSet = CharSet.Auto)]
 		public static extern int SHGetFileInfo(string pszPath,uint dwFileAttributes, ref SHFILEINFO info,int cbFileInfo,int uFlags);
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 
 		private const int SHGFI_ICON = 0x000000100;     // get icon
 		private const int SHGFI_TYPENAME = 0x000000400;     // get type name
@@ -31,7 +33,14 @@ namespace Imps.Client.Resource
 			int iTotal = System.Runtime.InteropServices.Marshal.SizeOf(shFileInfo);
 			int flag = SHGFI_ICON;
 			int ret = SHGetFileInfo(sFileName, 0, ref shFileInfo, iTotal, flag);
-			return Icon.FromHandle(shFileInfo.hIcon);
+			if (ret == 0 || shFileInfo.hIcon == IntPtr.Zero)
+			{
+				return null;
+			}
+			//复制后释放外壳创建的图标句柄
+			Icon icon = (Icon)Icon.FromHandle(shFileInfo.hIcon).Clone();
+			DestroyIcon(shFileInfo.hIcon);
+			return icon;
 		}
 	}
 }

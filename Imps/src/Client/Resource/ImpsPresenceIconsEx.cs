@@ -23,14 +23,14 @@ namespace Imps.Client.Resource
         #region Readonly Static Fields
 
         ///<summary>
-        ///应用程序唯一实例
-        ///</summary>
-        private static ImpsPresenceIconsEx _instance = new ImpsPresenceIconsEx();
-
-        ///<summary>
         ///实时状态枚举
         ///</summary>
         private static Dictionary<CompositePresence, AmigoImage> _presenceIconsEx = new Dictionary<CompositePresence, AmigoImage>();
+
+        ///<summary>
+        ///应用程序唯一实例
+        ///</summary>
+        private static ImpsPresenceIconsEx _instance = new ImpsPresenceIconsEx();
 
         #endregion
 
